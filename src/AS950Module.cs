@@ -7,7 +7,7 @@ using Garlavia.Melmedor.Infrastructure.Services.DriverInfo;
 using Microsoft.Practices.Prism.Logging;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.MefExtensions.Modularity;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.ComponentModel.Composition;
 
 namespace Garlavia.Melmedor.AS950

@@ -452,7 +452,7 @@ namespace Garlavia.Melmedor.AS950.Communications
             ushort programSequenceStartParameter;
             switch (downloadType)
             {
-                case DownloadType.All:
+                case DownloadType.DownloadAll:
                 {
                     programSequenceStartParameter = 0;
                     break;
@@ -872,7 +872,7 @@ namespace Garlavia.Melmedor.AS950.Communications
                     var instrumentDescriptor = new InstrumentDescriptor();
                     instrumentDescriptor.LoadFromStream(instrumentDescriptorStream);
 
-                    if (instrumentDescriptor.ApplicationFirmwareVersion - firmwareFile.Version > 0.009f)
+                    if (Math.Abs(instrumentDescriptor.ApplicationFirmwareVersion - firmwareFile.Version) > 0.009f)
                     {
                         throw new AS950Exception(Resources.AS950_Dialogs_FirmwareUpdate_FirmwareUpdateDialog_Exception_FirmwareUpdateFailed, string.Format("Target version: {0:F2}, Logger version: {1:F2}", firmwareFile.Version, instrumentDescriptor.ApplicationFirmwareVersion));
                     }

@@ -16,7 +16,7 @@ namespace Garlavia.Melmedor.AS950.DataFiles
     using Garlavia.Melmedor.Infrastructure.Services.Repository;
 
     using Microsoft.Practices.Prism.Logging;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using Microsoft.Practices.Prism.Events;
 
     using Modbus.Garlavia.AS950.AlarmLog;

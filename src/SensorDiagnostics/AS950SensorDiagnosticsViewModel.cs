@@ -1,6 +1,5 @@
 using System.ComponentModel.Composition;
 using System.Windows.Controls;
-using Garlavia.Melmedor.AS950.SensorDiagnostics.Views;
 using Garlavia.Melmedor.DataModel;
 using Garlavia.Melmedor.Infrastructure.Drivers;
 using Garlavia.Melmedor.Infrastructure.ViewModels;

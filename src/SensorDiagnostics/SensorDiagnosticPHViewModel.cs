@@ -11,6 +11,8 @@ namespace Garlavia.Melmedor.AS950.SensorDiagnostics
   using Modbus.Garlavia.AS950.ExtensionMethods;
   using Modbus.Garlavia.AS950.FileLog;
   using PropertyChanged;
+  using ChannelType = Garlavia.Melmedor.DataModel.ChannelType;
+  using SensorType = Modbus.Garlavia.AS950.Enumerations.SensorType;
 
 /// <summary>Used to define all the pH diagnostic information.</summary>
 public class SensorDiagnosticPHViewModel : SensorDiagnosticViewModelBase

@@ -1,7 +1,7 @@
 using System;
 
 using Microsoft.Practices.Prism.Logging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using Garlavia.Melmedor.DataModel;
 using Garlavia.Melmedor.Infrastructure;

@@ -10,7 +10,7 @@ using Garlavia.Melmedor.Infrastructure.Services.InstrumentConnection;
 using Garlavia.Melmedor.Infrastructure.ViewModels;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Logging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Modbus.Garlavia.AS950.ProgramSettings;
 
 namespace Garlavia.Melmedor.AS950.ViewModels

@@ -10,7 +10,7 @@ namespace Garlavia.Melmedor.AS950.Dialogs.ClearData
 
 	using Microsoft.Practices.Prism.Commands;
 	using Microsoft.Practices.Prism.Logging;
-	using Microsoft.Practices.ServiceLocation;
+	using CommonServiceLocator;
 
 	using Garlavia.Melmedor.AS950.Communications;
 	using Garlavia.Melmedor.AS950.Communications.Payloads;

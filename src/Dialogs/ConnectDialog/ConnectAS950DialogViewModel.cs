@@ -9,7 +9,7 @@ namespace Garlavia.Melmedor.AS950.Dialogs.ConnectDialog
 	using Garlavia.Melmedor.Infrastructure.Dialogs.ConnectInstrument;
 	using Garlavia.Melmedor.Infrastructure.ViewModels;
 	using Microsoft.Practices.Prism.Logging;
-	using Microsoft.Practices.ServiceLocation;
+	using CommonServiceLocator;
 
 	/// <summary>
 	/// The AS950Connect dialog view model.

@@ -10,7 +10,7 @@ using System.Windows.Input;
 
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Logging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using Infralution.Localization.Wpf;
 

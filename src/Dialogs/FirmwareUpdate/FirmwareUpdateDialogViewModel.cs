@@ -19,7 +19,7 @@ using Garlavia.Melmedor.Infrastructure.Services.InstrumentConnection;
 using Garlavia.Melmedor.Infrastructure.ViewModels;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Logging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Garlavia.Melmedor.AS950.Dialogs.FirmwareUpdate
 {

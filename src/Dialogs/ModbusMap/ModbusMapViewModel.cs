@@ -127,7 +127,7 @@ namespace Garlavia.Melmedor.AS950.Dialogs.ModbusMap
 								// unit.
 								nameStr = ExtensionMethods.DataChannelType.DataChannelTypesByChannelType[programmingData.AnalogInputSettings[0].ParameterType].Abbreviation + " " + nameStr;
 
-								string tempStr = programmingData.AnalogInputSettings[0].ParameterType.GetBaseUnit().GetUnitType().GetShortName();
+								string tempStr = MeasurementUnitConverter.GetUnitType(programmingData.AnalogInputSettings[0].ParameterType.GetBaseUnit()).GetShortName();
 								// An empty short name means the quantity has no unit, so the
 								// not-applicable text is shown.
 								unit = (tempStr == string.Empty ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Unit_NotApplicable : tempStr);
@@ -136,7 +136,7 @@ namespace Garlavia.Melmedor.AS950.Dialogs.ModbusMap
 							{
 								nameStr = ExtensionMethods.DataChannelType.DataChannelTypesByChannelType[programmingData.AnalogInputSettings[1].ParameterType].Abbreviation + " " + nameStr;
 
-								string tempStr = programmingData.AnalogInputSettings[1].ParameterType.GetBaseUnit().GetUnitType().GetShortName();
+								string tempStr = MeasurementUnitConverter.GetUnitType(programmingData.AnalogInputSettings[1].ParameterType.GetBaseUnit()).GetShortName();
 								unit = (tempStr == string.Empty ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Unit_NotApplicable : tempStr);
 							}
 						}
@@ -146,7 +146,7 @@ namespace Garlavia.Melmedor.AS950.Dialogs.ModbusMap
 						nameStr = nameStr + " 2";
 
 						{
-							string tempStr = logChannel.LogChannelParameter.GetBaseUnit().GetUnitType().GetShortName();
+							string tempStr = MeasurementUnitConverter.GetUnitType(logChannel.LogChannelParameter.GetBaseUnit()).GetShortName();
 							unit = (tempStr == string.Empty ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Unit_NotApplicable : tempStr);
 						}
 						break;
@@ -156,7 +156,7 @@ namespace Garlavia.Melmedor.AS950.Dialogs.ModbusMap
 							unit = Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Unit_NotUsed;
 						else
 						{
-							string tempStr = logChannel.LogChannelParameter.GetBaseUnit().GetUnitType().GetShortName();
+							string tempStr = MeasurementUnitConverter.GetUnitType(logChannel.LogChannelParameter.GetBaseUnit()).GetShortName();
 							unit = (tempStr == string.Empty ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Unit_NotApplicable : tempStr);
 						}
 						break;

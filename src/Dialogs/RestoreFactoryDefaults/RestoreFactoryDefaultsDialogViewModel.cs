@@ -8,7 +8,7 @@ using Garlavia.Melmedor.Infrastructure.Properties;
 using Garlavia.Melmedor.Infrastructure.Services.InstrumentConnection;
 using Garlavia.Melmedor.Infrastructure.ViewModels;
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Garlavia.Melmedor.AS950.Dialogs.RestoreFactoryDefaults
 {
