@@ -1,14 +1,7 @@
 using System;
 using System.IO;
-using System.Linq;
-using Garlavia.Melmedor.AS950.Communications.Payloads;
-using Garlavia.Melmedor.AS950.Communications.Progress;
-using Garlavia.Melmedor.AS950.DownloadData;
 using Garlavia.Melmedor.AS950.FirmwareUpdate;
-using Garlavia.Melmedor.Infrastructure.Comparables;
-using Garlavia.Melmedor.Infrastructure.Communications;
 using Modbus.Garlavia.AS950.Enumerations;
-using Modbus.Garlavia.AS950.Simulation;
 using Modbus.Garlavia.AS950.SiteFile;
 using Xunit;
 
@@ -20,14 +13,10 @@ namespace Garlavia.Melmedor.AS950.Tests
         [Fact]
         public void ADownloadSavedAsAnAs9FileReadsBackWithTheInstrumentsRecords()
         {
-            var instrument = SimulatedAS950.Plug("COM33");
+            var instrument = Sim.PlugAndConnect("COM33");
             try
             {
-                Host.Connection.SelectedPort = new CommunicationsPortComparable("COM33", true, instrument.DeviceDescription);
-                Host.Connection.Connect();
-                Host.WaitUntil(() => Host.Connection.ConnectState == ConnectState.Connected);
-
-                var payload = Host.Complete<DownloadDataPayload>(status => Host.Connection.DownloadData(DownloadType.DownloadAll, status, new Progress<FileTransferProgress>()));
+                var payload = Sim.Download();
                 Assert.Null(payload.Exception);
                 var fileName = Path.Combine(Host.Home, "download.as9");
                 payload.SiteFileContents.SaveFile(fileName);
@@ -43,9 +32,7 @@ namespace Garlavia.Melmedor.AS950.Tests
             }
             finally
             {
-                Host.Connection.Disconnect();
-                Host.WaitUntil(() => Host.Connection.ConnectState == ConnectState.Disconnected);
-                SimulatedAS950.Unplug("COM33");
+                Sim.Finish("COM33");
             }
         }
 

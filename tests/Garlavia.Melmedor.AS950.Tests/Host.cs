@@ -21,7 +21,9 @@ namespace Garlavia.Melmedor.AS950.Tests
 
         public static HostBootstrapper Bootstrapper { get { return LazyBootstrapper.Value; } }
 
-        public static IAS950Connection Connection { get; private set; }
+        public static IAS950Connection Connection { get { return LazyBootstrapper.Value != null ? connection : null; } }
+
+        private static IAS950Connection connection;
 
         public static string Home { get; private set; }
 
@@ -35,7 +37,7 @@ namespace Garlavia.Melmedor.AS950.Tests
             var thread = new Thread(() =>
             {
                 bootstrapper = new HostBootstrapper(typeof(AS950Module).Assembly);
-                Connection = bootstrapper.Container.GetExportedValue<IAS950Connection>();
+                connection = bootstrapper.Container.GetExportedValue<IAS950Connection>();
                 ready.Set();
                 Dispatcher.Run();
             }) { IsBackground = true };
