@@ -17,14 +17,10 @@ namespace C1.WPF.C1Chart
     /// <summary>
     /// A chart control. It holds its view, type and data; bindings inside them see its DataContext.
     /// </summary>
-    [ContentProperty("Data")]
     public class C1Chart : Control
     {
         public static readonly DependencyProperty ViewProperty =
             DependencyProperty.Register("View", typeof(ChartView), typeof(C1Chart));
-
-        public static readonly DependencyProperty ChartTypeProperty =
-            DependencyProperty.Register("ChartType", typeof(ChartType), typeof(C1Chart), new FrameworkPropertyMetadata(ChartType.Area));
 
         public static readonly DependencyProperty DataProperty =
             DependencyProperty.Register("Data", typeof(ChartData), typeof(C1Chart));
@@ -35,11 +31,7 @@ namespace C1.WPF.C1Chart
             set { SetValue(ViewProperty, value); }
         }
 
-        public ChartType ChartType
-        {
-            get { return (ChartType)GetValue(ChartTypeProperty); }
-            set { SetValue(ChartTypeProperty, value); }
-        }
+        public ChartType ChartType { get; set; }
 
         public ChartData Data
         {
@@ -78,7 +70,7 @@ namespace C1.WPF.C1Chart
     }
 
     /// <summary>
-    /// A chart axis: title and range; with AutoMin/AutoMax the range follows the data.
+    /// A chart axis: title and range; with AutoMax the maximum follows the data.
     /// </summary>
     public class Axis : Freezable
     {
@@ -90,9 +82,6 @@ namespace C1.WPF.C1Chart
 
         public static readonly DependencyProperty MaxProperty =
             DependencyProperty.Register("Max", typeof(double), typeof(Axis), new PropertyMetadata(double.NaN));
-
-        public static readonly DependencyProperty AutoMinProperty =
-            DependencyProperty.Register("AutoMin", typeof(bool), typeof(Axis), new PropertyMetadata(true));
 
         public static readonly DependencyProperty AutoMaxProperty =
             DependencyProperty.Register("AutoMax", typeof(bool), typeof(Axis), new PropertyMetadata(true));
@@ -115,12 +104,6 @@ namespace C1.WPF.C1Chart
             set { SetValue(MaxProperty, value); }
         }
 
-        public bool AutoMin
-        {
-            get { return (bool)GetValue(AutoMinProperty); }
-            set { SetValue(AutoMinProperty, value); }
-        }
-
         public bool AutoMax
         {
             get { return (bool)GetValue(AutoMaxProperty); }
@@ -140,16 +123,16 @@ namespace C1.WPF.C1Chart
     public class ChartData : Freezable
     {
         public static readonly DependencyProperty ChildrenProperty =
-            DependencyProperty.Register("Children", typeof(FreezableCollection<DataSeries>), typeof(ChartData));
+            DependencyProperty.Register("Children", typeof(FreezableCollection<XYDataSeries>), typeof(ChartData));
 
         public ChartData()
         {
-            SetValue(ChildrenProperty, new FreezableCollection<DataSeries>());
+            SetValue(ChildrenProperty, new FreezableCollection<XYDataSeries>());
         }
 
-        public FreezableCollection<DataSeries> Children
+        public FreezableCollection<XYDataSeries> Children
         {
-            get { return (FreezableCollection<DataSeries>)GetValue(ChildrenProperty); }
+            get { return (FreezableCollection<XYDataSeries>)GetValue(ChildrenProperty); }
         }
 
         protected override Freezable CreateInstanceCore()
@@ -159,21 +142,12 @@ namespace C1.WPF.C1Chart
     }
 
     /// <summary>
-    /// One series: its items, and the binding that reads each item's value.
+    /// One series: its items, and the bindings that read each item's X and Y values.
     /// </summary>
-    public class DataSeries : Freezable
+    public class XYDataSeries : Freezable
     {
-        public static readonly DependencyProperty LabelProperty =
-            DependencyProperty.Register("Label", typeof(string), typeof(DataSeries));
-
         public static readonly DependencyProperty ItemsSourceProperty =
-            DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(DataSeries));
-
-        public string Label
-        {
-            get { return (string)GetValue(LabelProperty); }
-            set { SetValue(LabelProperty, value); }
-        }
+            DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(XYDataSeries));
 
         public IEnumerable ItemsSource
         {
@@ -183,17 +157,11 @@ namespace C1.WPF.C1Chart
 
         public Binding ValueBinding { get; set; }
 
+        public Binding XValueBinding { get; set; }
+
         protected override Freezable CreateInstanceCore()
         {
-            return (Freezable)Activator.CreateInstance(GetType());
+            return new XYDataSeries();
         }
-    }
-
-    /// <summary>
-    /// A series whose items also carry an X value.
-    /// </summary>
-    public class XYDataSeries : DataSeries
-    {
-        public Binding XValueBinding { get; set; }
     }
 }

@@ -4,19 +4,8 @@ using System.Windows.Controls;
 
 namespace C1.WPF
 {
-    /// <summary>
-    /// Old and new value of a changed property.
-    /// </summary>
     public class PropertyChangedEventArgs<T> : EventArgs
     {
-        public PropertyChangedEventArgs(T oldValue, T newValue)
-        {
-            OldValue = oldValue;
-            NewValue = newValue;
-        }
-
-        public T OldValue { get; private set; }
-        public T NewValue { get; private set; }
     }
 
     /// <summary>
@@ -29,10 +18,9 @@ namespace C1.WPF
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
             base.OnSelectionChanged(e);
-            object oldItem = e.RemovedItems.Count > 0 ? e.RemovedItems[0] : null;
             var handler = SelectedItemChanged;
             if (handler != null)
-                handler(this, new PropertyChangedEventArgs<object>(oldItem, SelectedItem));
+                handler(this, new PropertyChangedEventArgs<object>());
         }
     }
 }

@@ -1,4 +1,5 @@
 // Stand-in for ComponentOne's C1PdfDocument (C1.WPF.Pdf), written over PDFsharp; not the real one.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows;
@@ -18,22 +19,16 @@ namespace C1.WPF.Pdf
 
     public class Font
     {
-        private XFont _xFont;
+        private readonly Lazy<XFont> _xFont;
 
         public Font(string name, double size, PdfFontStyle style)
         {
-            Name = name;
-            Size = size;
-            Style = style;
+            _xFont = new Lazy<XFont>(() => new XFont(name, size, (XFontStyleEx)style));
         }
-
-        public string Name { get; private set; }
-        public double Size { get; private set; }
-        public PdfFontStyle Style { get; private set; }
 
         internal XFont XFont
         {
-            get { return _xFont ?? (_xFont = new XFont(Name, Size, (XFontStyleEx)Style)); }
+            get { return _xFont.Value; }
         }
     }
 
@@ -72,8 +67,6 @@ namespace C1.WPF.Pdf
         /// </summary>
         public void Clear()
         {
-            if (_graphics != null)
-                _graphics.Dispose();
             _document = new PdfDocument();
             NewPage();
         }
@@ -137,7 +130,7 @@ namespace C1.WPF.Pdf
             List<string> lines = WrapLines(text, font.XFont, width);
             double widest = 0;
             foreach (string line in lines)
-                widest = System.Math.Max(widest, _graphics.MeasureString(line, font.XFont).Width);
+                widest = Math.Max(widest, _graphics.MeasureString(line, font.XFont).Width);
             return new Size(widest, lines.Count * font.XFont.GetHeight());
         }
 

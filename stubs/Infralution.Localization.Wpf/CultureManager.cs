@@ -4,16 +4,13 @@ using System.Globalization;
 namespace Infralution.Localization.Wpf
 {
     /// <summary>
-    /// The UI culture the application shows; until set, the current thread's UI culture.
+    /// The UI culture the application shows: the calling thread's UI culture.
     /// </summary>
     public static class CultureManager
     {
-        private static CultureInfo _uiCulture;
-
         public static CultureInfo UICulture
         {
-            get { return _uiCulture ?? CultureInfo.CurrentUICulture; }
-            set { _uiCulture = value; }
+            get { return CultureInfo.CurrentUICulture; }
         }
     }
 }

@@ -22,10 +22,6 @@ namespace Modbus.Garlavia.AS950
 
         public AS950ModbusSerial()
         {
-            ReadTimeout = 1000;
-            WriteTimeout = 1000;
-            SerialBaudRate = 115200;
-            SerialDataBits = 8;
             AS950Modbus = new ModbusGarlaviaAS950Master(this);
             SimulatedAS950.PortsChanged += OnPortsChanged;
         }
@@ -141,7 +137,6 @@ namespace Modbus.Garlavia.AS950
         internal ModbusGarlaviaAS950Master(AS950ModbusSerial serial)
         {
             _serial = serial;
-            VarBlockSize = 256;
         }
 
         public event XferProgressEventHandler OnXferProgressEvent;
@@ -194,12 +189,16 @@ namespace Modbus.Garlavia.AS950
         {
             var data = new MemoryStream();
             stream.CopyTo(data);
-            return Write((FileType)fileType, data.ToArray());
+            byte[] bytes = data.ToArray();
+            return Call(SimulatedOperation.WriteFile, i => { Transfer(bytes, null); return i.AnswerWriteFile((FileType)fileType, bytes); });
         }
 
         public ModbusErrors.ModbusErrorCodes WriteFile(ushort deviceAddress, ushort fileType, bool hashRequired, string filename)
         {
-            return Write((FileType)fileType, File.ReadAllBytes(filename));
+            using (var stream = File.OpenRead(filename))
+            {
+                return WriteFile(deviceAddress, fileType, hashRequired, stream);
+            }
         }
 
         /// <summary>Runs (or polls) a program sequence; the timeout is the longest the sequence call may take.</summary>
@@ -209,19 +208,6 @@ namespace Modbus.Garlavia.AS950
             var error = Call(SimulatedOperation.RunProgramSequence, i => i.AnswerProgramSequence(programSequenceCode, parameter, out sequenceResult));
             result = sequenceResult;
             return error;
-        }
-
-        private ModbusErrors.ModbusErrorCodes Write(FileType fileType, byte[] data)
-        {
-            if (!_serial.Connected)
-            {
-                return ModbusErrors.ModbusErrorCodes.PortNotOpen;
-            }
-            if (_serial.Instrument != null)
-            {
-                Transfer(data, null);
-            }
-            return Call(SimulatedOperation.WriteFile, i => i.AnswerWriteFile(fileType, data));
         }
 
         private ModbusErrors.ModbusErrorCodes Call(SimulatedOperation operation, Func<SimulatedAS950, ModbusErrors.ModbusErrorCodes> answer)

@@ -164,8 +164,7 @@ namespace Modbus.Garlavia.AS950.Enumerations
 
     public enum DataUnitType
     {
-        Metric,
-        English
+        Metric
     }
 
     /// <summary>Numerically equal to Garlavia.Melmedor.DataModel.TimeZoneType.</summary>
@@ -247,38 +246,26 @@ namespace Modbus.Garlavia.AS950.Enumerations
 
     public enum PhMeasurementType
     {
-        Ph,
-        Orp
+        Ph
     }
 
     public enum PhBufferType
     {
-        None,
-        Nist2_1,
-        Nist4_0,
-        Nist7_0,
-        Nist10_0
+        Nist7_0
     }
 
     public enum PhElectrodeState
     {
-        Potentiometric,
-        CrackedGlass,
-        Reference,
-        AtRisk
+        Potentiometric
     }
 
     public enum PhAcFrequency
     {
-        ShortFrequency,
-        LongFrequency,
         AllFrequency
     }
 
     public enum PhImpedanceStatus
     {
-        NotTested,
-        Passed,
-        Failed
+        Passed
     }
 }

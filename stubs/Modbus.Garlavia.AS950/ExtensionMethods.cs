@@ -72,7 +72,7 @@ namespace Modbus.Garlavia.AS950.ExtensionMethods
             return text.ToString();
         }
 
-        private static class XmlSerializerOf<T>
+        internal static class XmlSerializerOf<T>
         {
             public static readonly XmlSerializer Serializer = new XmlSerializer(typeof(T));
         }

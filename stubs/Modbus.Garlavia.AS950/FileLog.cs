@@ -16,14 +16,12 @@ namespace Modbus.Garlavia.AS950.FileLog
         ChannelSourceType DataSource { get; }
         FileLogRecordType RecordType { get; }
         FileLogRecordBody RecordBody { get; }
-        ushort Crc { get; }
         string ToXml(IFormatProvider formatProvider);
     }
 
     public interface IFileLog
     {
         IEnumerable<IFileLogRecord> Records { get; }
-        ushort BodyCrc { get; }
     }
 
     [XmlInclude(typeof(Av9000RecordBody)), XmlInclude(typeof(FloDarRecordBody)), XmlInclude(typeof(FloTote3RecordBody)),
@@ -35,8 +33,6 @@ namespace Modbus.Garlavia.AS950.FileLog
     /// <summary>A sensor diagnostic record; in the file log each record is stored as its XML.</summary>
     public class FileLogRecord : LogRecord, IFileLogRecord
     {
-        private static readonly XmlSerializer Serializer = new XmlSerializer(typeof(FileLogRecord));
-
         public ChannelSourceType DataSource { get; set; }
         public FileLogRecordType RecordType { get; set; }
         public FileLogRecordBody RecordBody { get; set; }
@@ -44,7 +40,7 @@ namespace Modbus.Garlavia.AS950.FileLog
         public string ToXml(IFormatProvider formatProvider)
         {
             var writer = new StringWriter(formatProvider);
-            Serializer.Serialize(writer, this);
+            AS950ExtensionMethods.XmlSerializerOf<FileLogRecord>.Serializer.Serialize(writer, this);
             return writer.ToString();
         }
 

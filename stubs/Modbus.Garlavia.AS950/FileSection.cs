@@ -73,6 +73,13 @@ namespace Modbus.Garlavia.AS950
             return stream.ToArray();
         }
 
+        internal static T Load<T>(Stream stream) where T : FileSection, new()
+        {
+            var section = new T();
+            section.LoadFromStream(stream);
+            return section;
+        }
+
         /// <summary>Reads magic, tag and length; the version follows.</summary>
         internal static int ReadHeader(BinaryReader reader, out FileSectionType type)
         {
@@ -147,7 +154,6 @@ namespace Modbus.Garlavia.AS950
         }
     }
 
-    /// <summary>Manufacturer settings: serial number and date of manufacture.</summary>
     public class MfgSettings : FileSection
     {
         public MfgSettings() : base(FileSectionType.MfgSett, 1)
@@ -157,18 +163,14 @@ namespace Modbus.Garlavia.AS950
 
         public string SerialNumber { get; set; }
 
-        public DateTime ManufactureDate { get; set; }
-
         protected override void WriteBody(BinaryWriter writer)
         {
             writer.Write(SerialNumber);
-            writer.Write(Y2KTime.SecondsFromTime(ManufactureDate));
         }
 
         protected override void ReadBody(BinaryReader reader)
         {
             SerialNumber = reader.ReadString();
-            ManufactureDate = Y2KTime.TimeFromSeconds(reader.ReadUInt32());
         }
     }
 }

@@ -11,9 +11,7 @@ namespace Modbus.Garlavia.AS950
     /// <summary>What the instrument does with each of its logs.</summary>
     internal interface ILogFile
     {
-        int RecordCount { get; }
         DateTime NewestRecordTime { get; }
-        void Clear();
         FileSection CopySince(DateTime after);
     }
 
@@ -65,7 +63,7 @@ namespace Modbus.Garlavia.AS950
 
         DateTime ILogFile.NewestRecordTime
         {
-            get { return Records.Count == 0 ? DateTime.MinValue : Records.Max(r => r.RecordTime); }
+            get { return Records.Select(r => r.RecordTime).DefaultIfEmpty().Max(); }
         }
 
         public void Clear()
@@ -140,11 +138,8 @@ namespace Modbus.Garlavia.AS950.DataLog
 
     public interface IDataLog
     {
-        IList<LoggedChannelInformation> Channels { get; }
         DateTime GetDataStartTime();
         DateTime GetDataEndTime();
-        ushort LogInfoFullCrc { get; }
-        ushort BodyCrc { get; }
     }
 
     /// <summary>
@@ -178,14 +173,17 @@ namespace Modbus.Garlavia.AS950.DataLog
         /// <summary>DateTime.MinValue when the log holds no record.</summary>
         public DateTime GetDataStartTime()
         {
-            var times = Channels.SelectMany(c => c.DataChannel.DataRecords).Select(r => r.RecordTime).ToList();
-            return times.Count == 0 ? DateTime.MinValue : times.Min();
+            return RecordTimes().Min();
         }
 
         public DateTime GetDataEndTime()
         {
-            var times = Channels.SelectMany(c => c.DataChannel.DataRecords).Select(r => r.RecordTime).ToList();
-            return times.Count == 0 ? DateTime.MinValue : times.Max();
+            return RecordTimes().Max();
+        }
+
+        private IEnumerable<DateTime> RecordTimes()
+        {
+            return Channels.SelectMany(c => c.DataChannel.DataRecords).Select(r => r.RecordTime).DefaultIfEmpty();
         }
 
         public void Clear()
@@ -198,19 +196,10 @@ namespace Modbus.Garlavia.AS950.DataLog
 
         public FileSection CopySince(DateTime after)
         {
-            var copy = new DataLogFile();
-            foreach (var channel in Channels)
+            var copy = Load<DataLogFile>(new MemoryStream(ToBytes()));
+            foreach (var channel in copy.Channels)
             {
-                var logged = new LoggedChannelInformation
-                {
-                    ChannelSource = channel.ChannelSource,
-                    ChannelParameter = channel.ChannelParameter,
-                    ChannelParameterOriginal = channel.ChannelParameterOriginal,
-                    BaseUnit = channel.BaseUnit,
-                    UserUnit = channel.UserUnit
-                };
-                logged.DataChannel.DataRecords.AddRange(channel.DataChannel.DataRecords.Where(r => r.RecordTime > after));
-                copy.Channels.Add(logged);
+                channel.DataChannel.DataRecords.RemoveAll(r => r.RecordTime <= after);
             }
             return copy;
         }
@@ -249,30 +238,19 @@ namespace Modbus.Garlavia.AS950.DataLog
 
 namespace Modbus.Garlavia.AS950.EventLog
 {
-    public interface IEventLogRecord
-    {
-        DateTime RecordTime { get; }
-        ushort EventId { get; }
-        ushort Crc { get; }
-        string GetEventIdText();
-        void GetFormattedParameterDataStrings(out string parameter1, out string parameter2);
-    }
-
     public interface IEventLog
     {
-        IEnumerable<IEventLogRecord> EventRecords { get; }
-        ushort BodyCrc { get; }
+        IEnumerable<EventLogEntry> EventRecords { get; }
     }
 
-    public class EventLogEntry : LogRecord, IEventLogRecord
+    public class EventLogEntry : LogRecord
     {
-        public const ushort PowerUp = 1, PowerDown = 2, ProgramStarted = 3, ProgramStopped = 4, SettingsChanged = 5,
-            ClockSet = 6, FirmwareUpdated = 7, LogCleared = 8;
+        public const ushort PowerUp = 1, ProgramStarted = 3, SettingsChanged = 5, ClockSet = 6, FirmwareUpdated = 7;
 
         private static readonly string[] Texts =
         {
             "Unknown event", "Power up", "Power down", "Program started", "Program stopped",
-            "Program settings changed", "Clock set", "Firmware updated", "Log cleared"
+            "Program settings changed", "Clock set", "Firmware updated"
         };
 
         public ushort EventId { get; set; }
@@ -287,7 +265,7 @@ namespace Modbus.Garlavia.AS950.EventLog
         }
 
         /// <summary>Clock set: old and new time; firmware updated: old and new version (hundredths);
-        /// log cleared: the file type; otherwise the numbers, empty when zero.</summary>
+        /// otherwise the numbers, empty when zero.</summary>
         public void GetFormattedParameterDataStrings(out string parameter1, out string parameter2)
         {
             switch (EventId)
@@ -299,10 +277,6 @@ namespace Modbus.Garlavia.AS950.EventLog
                 case FirmwareUpdated:
                     parameter1 = (Parameter1 / 100f).ToString("F2", CultureInfo.InvariantCulture);
                     parameter2 = (Parameter2 / 100f).ToString("F2", CultureInfo.InvariantCulture);
-                    break;
-                case LogCleared:
-                    parameter1 = ((FileType)Parameter1).ToString();
-                    parameter2 = string.Empty;
                     break;
                 default:
                     parameter1 = Parameter1 == 0 ? string.Empty : Parameter1.ToString(CultureInfo.InvariantCulture);
@@ -332,7 +306,7 @@ namespace Modbus.Garlavia.AS950.EventLog
         {
         }
 
-        public IEnumerable<IEventLogRecord> EventRecords
+        public IEnumerable<EventLogEntry> EventRecords
         {
             get { return Records; }
         }
@@ -359,7 +333,6 @@ namespace Modbus.Garlavia.AS950.AlarmLog
     public interface IAlarmLog
     {
         IEnumerable<IAlarmLogRecord> AlarmRecords { get; }
-        ushort BodyCrc { get; }
     }
 
     /// <summary>Holds the alarm's configuration as it was when the alarm was logged.</summary>
@@ -385,7 +358,7 @@ namespace Modbus.Garlavia.AS950.AlarmLog
             {
                 return new SystemAlarm { AlarmSource = SystemAlarmSource };
             }
-            return new ChannelAlarm { AlarmTriggerType = TriggerType, Channel = Channel };
+            return new ChannelAlarm { AlarmTriggerType = TriggerType };
         }
 
         public IChannelInformation GetChannelInfo()
@@ -436,33 +409,16 @@ namespace Modbus.Garlavia.AS950.SampleLog
         CustomProgramB
     }
 
-    public interface ISampleLogRecord
-    {
-        DateTime RecordTime { get; }
-        bool SampleStatus { get; }
-        uint SampleNumber { get; }
-        ushort BottleNumber { get; }
-        CustomProgramEnum CustomProgram { get; }
-        uint VolumeMl { get; }
-        ushort Crc { get; }
-        string GetSampleResultText();
-    }
-
     public interface ISampleLog
     {
-        IEnumerable<ISampleLogRecord> SampleRecords { get; }
-        ushort BodyCrc { get; }
+        IEnumerable<SampleLogEntry> SampleRecords { get; }
     }
 
-    public class SampleLogEntry : LogRecord, ISampleLogRecord
+    public class SampleLogEntry : LogRecord
     {
-        public const byte Success = 0, NoLiquid = 1, PumpFault = 2, BottleFull = 3, PurgeError = 4;
+        public const byte Success = 0, NoLiquid = 1;
 
-        private static readonly string[] Texts =
-        {
-            "Sample complete", "Missed sample: no liquid detected", "Missed sample: pump fault",
-            "Missed sample: bottle full", "Missed sample: purge error"
-        };
+        private static readonly string[] Texts = { "Sample complete", "Missed sample: no liquid detected" };
 
         public uint SampleNumber { get; set; }
         public ushort BottleNumber { get; set; }
@@ -505,7 +461,7 @@ namespace Modbus.Garlavia.AS950.SampleLog
         {
         }
 
-        public IEnumerable<ISampleLogRecord> SampleRecords
+        public IEnumerable<SampleLogEntry> SampleRecords
         {
             get { return Records; }
         }

@@ -12,7 +12,6 @@ namespace Modbus
             Timeout,
             IllegalDataValue,
             FileXfrTxFail,
-            FileXfrRxFail,
             BufSizeTxTooBig
         }
     }
@@ -98,15 +97,12 @@ namespace IODevice.IOSerial
 {
     public enum eParity
     {
-        None,
-        Odd,
-        Even
+        None
     }
 
     public enum eStopBits
     {
-        One,
-        Two
+        One
     }
 
     public class PortInfo

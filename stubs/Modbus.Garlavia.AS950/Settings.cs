@@ -12,8 +12,6 @@ namespace Modbus.Garlavia.AS950.InstrumentDescriptor
         string SerialNumber { get; }
         float BootFirmwareVersion { get; }
         float ApplicationFirmwareVersion { get; }
-        ushort GeneralSettingsVersion { get; }
-        ushort ProgramTemplateVersion { get; }
         TimeZoneType TimeZoneId { get; }
         byte DataLogPercentFull { get; }
         IList<SensorType> PortSensors { get; }
@@ -40,20 +38,6 @@ namespace Modbus.Garlavia.AS950.InstrumentDescriptor
         public TimeZoneType TimeZoneId { get; set; }
         public byte DataLogPercentFull { get; set; }
         public IList<SensorType> PortSensors { get; set; }
-
-        public void CopyFrom(IInstrumentDescriptor other)
-        {
-            InstrumentId = other.InstrumentId;
-            SiteId = other.SiteId;
-            SerialNumber = other.SerialNumber;
-            BootFirmwareVersion = other.BootFirmwareVersion;
-            ApplicationFirmwareVersion = other.ApplicationFirmwareVersion;
-            GeneralSettingsVersion = other.GeneralSettingsVersion;
-            ProgramTemplateVersion = other.ProgramTemplateVersion;
-            TimeZoneId = other.TimeZoneId;
-            DataLogPercentFull = other.DataLogPercentFull;
-            PortSensors = new List<SensorType>(other.PortSensors);
-        }
 
         protected override void WriteBody(BinaryWriter writer)
         {
@@ -143,20 +127,13 @@ namespace Modbus.Garlavia.AS950.ProgramSettings
     public interface IChannelAlarm
     {
         ChannelAlarmTriggerType AlarmTriggerType { get; }
-        IChannelInformation Channel { get; }
-    }
-
-    public interface IAnalogInputSetting
-    {
-        ChannelType ParameterType { get; }
     }
 
     public interface IProgramSettings
     {
         IList<ILogChannel> LogChannels { get; }
         IList<ISystemAlarm> SystemAlarms { get; }
-        IList<IAnalogInputSetting> AnalogInputSettings { get; }
-        ushort BodyCrc { get; }
+        IList<AnalogInputSetting> AnalogInputSettings { get; }
     }
 
     public class LogChannel : ILogChannel
@@ -175,10 +152,9 @@ namespace Modbus.Garlavia.AS950.ProgramSettings
     public class ChannelAlarm : IChannelAlarm
     {
         public ChannelAlarmTriggerType AlarmTriggerType { get; set; }
-        public IChannelInformation Channel { get; set; }
     }
 
-    public class AnalogInputSetting : IAnalogInputSetting
+    public class AnalogInputSetting
     {
         public ChannelType ParameterType { get; set; }
     }
@@ -195,7 +171,7 @@ namespace Modbus.Garlavia.AS950.ProgramSettings
         {
             LogChannels = new List<ILogChannel>();
             SystemAlarms = new List<ISystemAlarm>();
-            AnalogInputSettings = new List<IAnalogInputSetting>();
+            AnalogInputSettings = new List<AnalogInputSetting>();
             for (int i = 0; i < LogChannelCount; i++)
             {
                 LogChannels.Add(new LogChannel { LogChannelSource = ChannelSourceType.NotUsed, LogChannelSensor = SensorType.NotDetected });
@@ -212,7 +188,7 @@ namespace Modbus.Garlavia.AS950.ProgramSettings
 
         public IList<ILogChannel> LogChannels { get; private set; }
         public IList<ISystemAlarm> SystemAlarms { get; private set; }
-        public IList<IAnalogInputSetting> AnalogInputSettings { get; private set; }
+        public IList<AnalogInputSetting> AnalogInputSettings { get; private set; }
 
         protected override void WriteBody(BinaryWriter writer)
         {

@@ -31,7 +31,6 @@ namespace Modbus.Garlavia.AS950.SiteFile
         FileLogFile FileLog { get; }
         AlarmLogFile AlarmLog { get; }
         SampleLogFile SampleLog { get; }
-        void LoadInstrumentDescriptor(Stream stream);
         void LoadProgramSettings(Stream stream);
         void LoadGeneralSettings(Stream stream);
         void LoadMfgSettings(Stream stream);
@@ -40,7 +39,6 @@ namespace Modbus.Garlavia.AS950.SiteFile
         void LoadFileLog(Stream stream);
         void LoadAlarmLog(Stream stream);
         void LoadSampleLog(Stream stream);
-        void LoadFile(string fileName);
         void SaveFile(string fileName);
         void CopyFrom(IInstrumentDescriptor instrumentDescriptor);
         IList<ILoggedChannelInformation> GetLoggedChannelInformation();
@@ -78,54 +76,55 @@ namespace Modbus.Garlavia.AS950.SiteFile
 
         public void LoadInstrumentDescriptor(Stream stream)
         {
-            InstrumentDescriptor = Load(new InstrumentDescriptor(), stream);
+            InstrumentDescriptor = FileSection.Load<InstrumentDescriptor>(stream);
         }
 
         public void LoadProgramSettings(Stream stream)
         {
-            ProgramSettings = Load(new ProgramSettings(), stream);
+            ProgramSettings = FileSection.Load<ProgramSettings>(stream);
         }
 
         public void LoadGeneralSettings(Stream stream)
         {
-            GeneralSettings = Load(new GeneralSettings(), stream);
+            GeneralSettings = FileSection.Load<GeneralSettings>(stream);
         }
 
         public void LoadMfgSettings(Stream stream)
         {
-            MfgSettings = Load(new MfgSettings(), stream);
+            MfgSettings = FileSection.Load<MfgSettings>(stream);
         }
 
         public void LoadDataLog(Stream stream)
         {
-            DataLog = Load(new DataLogFile(), stream);
+            DataLog = FileSection.Load<DataLogFile>(stream);
         }
 
         public void LoadEventLog(Stream stream)
         {
-            EventLog = Load(new EventLogFile(), stream);
+            EventLog = FileSection.Load<EventLogFile>(stream);
         }
 
         public void LoadFileLog(Stream stream)
         {
-            FileLog = Load(new FileLogFile(), stream);
+            FileLog = FileSection.Load<FileLogFile>(stream);
         }
 
         public void LoadAlarmLog(Stream stream)
         {
-            AlarmLog = Load(new AlarmLogFile(), stream);
+            AlarmLog = FileSection.Load<AlarmLogFile>(stream);
         }
 
         public void LoadSampleLog(Stream stream)
         {
-            SampleLog = Load(new SampleLogFile(), stream);
+            SampleLog = FileSection.Load<SampleLogFile>(stream);
         }
 
         public void CopyFrom(IInstrumentDescriptor instrumentDescriptor)
         {
-            var copy = new InstrumentDescriptor();
-            copy.CopyFrom(instrumentDescriptor);
-            InstrumentDescriptor = copy;
+            var stream = new MemoryStream();
+            instrumentDescriptor.SaveToStream(stream);
+            stream.Position = 0;
+            LoadInstrumentDescriptor(stream);
         }
 
         public void SaveFile(string fileName)
@@ -184,8 +183,8 @@ namespace Modbus.Garlavia.AS950.SiteFile
         }
 
         /// <summary>
-        /// One row per record time: the time in dateTimeFormat, then each channel's value converted to
-        /// unitType (empty where the channel has no record at that time). channels null = every channel
+        /// One row per record time: the time in dateTimeFormat, then each channel's value in metric
+        /// units (empty where the channel has no record at that time). channels null = every channel
         /// with records. The header row (when asked for) names the time column and the channels.
         /// </summary>
         public void ExportData(TextWriter writer, string separator, string newLine, IEnumerable<Tuple<ChannelSourceType, ChannelType>> channels,
@@ -198,13 +197,14 @@ namespace Modbus.Garlavia.AS950.SiteFile
             var exported = channels == null
                 ? DataLog.Channels.Where(c => c.DataChannel.DataRecords.Count > 0).ToList()
                 : channels.Select(t => DataLog.Channels.FirstOrDefault(c => c.ChannelSource == t.Item1 && c.ChannelParameter == t.Item2)).Where(c => c != null).ToList();
+            var conversions = exported.Select(c => Conversions.FirstOrDefault(t => t.Item1 == c.BaseUnit) ?? Tuple.Create(c.BaseUnit, c.BaseUnit, 1.0)).ToList();
             if (writeHeader)
             {
                 writer.Write("Time");
-                foreach (var channel in exported)
+                for (int i = 0; i < exported.Count; i++)
                 {
-                    UnitType unit = ConvertUnit(channel.BaseUnit, unitType);
-                    writer.Write(separator + channel.ChannelParameter + (unit > UnitType.PhPfDisplayType ? " (" + unit + ")" : string.Empty));
+                    UnitType unit = conversions[i].Item2;
+                    writer.Write(separator + exported[i].ChannelParameter + (unit > UnitType.PhPfDisplayType ? " (" + unit + ")" : string.Empty));
                 }
                 writer.Write(newLine);
             }
@@ -218,49 +218,11 @@ namespace Modbus.Garlavia.AS950.SiteFile
                     writer.Write(separator);
                     if (values[i].TryGetValue(time, out value))
                     {
-                        writer.Write(ConvertValue(value, exported[i].BaseUnit, unitType).ToString(culture));
+                        writer.Write(((float)(value * conversions[i].Item3)).ToString(culture));
                     }
                 }
                 writer.Write(newLine);
             }
-        }
-
-        private static UnitType ConvertUnit(UnitType unit, DataUnitType unitType)
-        {
-            foreach (var conversion in Conversions)
-            {
-                if (unitType == DataUnitType.Metric && unit == conversion.Item1)
-                {
-                    return conversion.Item2;
-                }
-                if (unitType == DataUnitType.English && unit == conversion.Item2)
-                {
-                    return conversion.Item1;
-                }
-            }
-            return unit;
-        }
-
-        private static float ConvertValue(float value, UnitType unit, DataUnitType unitType)
-        {
-            foreach (var conversion in Conversions)
-            {
-                if (unitType == DataUnitType.Metric && unit == conversion.Item1)
-                {
-                    return (float)(value * conversion.Item3);
-                }
-                if (unitType == DataUnitType.English && unit == conversion.Item2)
-                {
-                    return (float)(value / conversion.Item3);
-                }
-            }
-            return value;
-        }
-
-        private static T Load<T>(T section, Stream stream) where T : FileSection
-        {
-            section.LoadFromStream(stream);
-            return section;
         }
     }
 }

@@ -38,14 +38,12 @@ namespace iTuner
         public UsbDisk Disk { get; private set; }
     }
 
-    public delegate void UsbStateChangedEventHandler(UsbStateChangedEventArgs e);
-
     /// <summary>
     /// Reports USB disks. The disks are the sub-folders of the folder named by the environment
     /// variable AS950_USB_DISKS_ROOT (none when it is unset); the folder is polled and
     /// StateChanged is raised, on a timer thread, when a disk folder appears or goes.
     /// </summary>
-    public class UsbManager : IDisposable
+    public class UsbManager
     {
         public const string DisksRootVariable = "AS950_USB_DISKS_ROOT";
         private const int PollInterval = 250;
@@ -60,16 +58,11 @@ namespace iTuner
             _timer = new Timer(Poll, null, PollInterval, PollInterval);
         }
 
-        public event UsbStateChangedEventHandler StateChanged;
+        public event Action<UsbStateChangedEventArgs> StateChanged;
 
         public IEnumerable<UsbDisk> GetAvailableDisks()
         {
             return ReadDisks().Select(name => new UsbDisk(name)).ToList();
-        }
-
-        public void Dispose()
-        {
-            _timer.Dispose();
         }
 
         private static IEnumerable<string> ReadDisks()

@@ -11,10 +11,7 @@ namespace Garlavia.Melmedor.Infrastructure.Communications
     {
         protected ConnectionPayloadBase(InstrumentType instrumentType)
         {
-            InstrumentType = instrumentType;
         }
-
-        public InstrumentType InstrumentType { get; private set; }
 
         public Exception Exception { get; set; }
     }

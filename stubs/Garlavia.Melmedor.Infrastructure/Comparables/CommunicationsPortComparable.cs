@@ -37,11 +37,6 @@ namespace Garlavia.Melmedor.Infrastructure.Comparables
             return StringComparer.OrdinalIgnoreCase.GetHashCode(PortName);
         }
 
-        public override string ToString()
-        {
-            return DisplayName;
-        }
-
         public static bool operator ==(CommunicationsPortComparable left, CommunicationsPortComparable right)
         {
             return ReferenceEquals(left, null) ? ReferenceEquals(right, null) : left.Equals(right);

@@ -1,6 +1,5 @@
 // Stand-in for the host program's start-up composition (Garlavia.Melmedor.Infrastructure); not the real one.
 using System;
-using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
@@ -15,7 +14,6 @@ namespace Garlavia.Melmedor.Infrastructure.Hosting
     /// Composes the host's parts and the given module assemblies in one MEF container and makes
     /// it the ServiceLocator. Only types that load are composed, so a part that needs a library
     /// missing on this runtime (WPF under Mono) is left out and the rest still work.
-    /// GetInstance&lt;T&gt;(key) maps to the export of T under contract name key.
     /// </summary>
     public class HostBootstrapper : IDisposable
     {
@@ -42,17 +40,14 @@ namespace Garlavia.Melmedor.Infrastructure.Hosting
         public IServiceLocator ServiceLocator { get; private set; }
 
         /// <summary>
-        /// Calls Initialize on every module exported with [ModuleExport], and returns them.
+        /// Calls Initialize on every module exported with [ModuleExport].
         /// </summary>
-        public IList<IModule> InitializeModules()
+        public void InitializeModules()
         {
-            var modules = Container.GetExportedValues<IModule>().ToList();
-            foreach (var module in modules)
+            foreach (var module in Container.GetExportedValues<IModule>())
             {
                 module.Initialize();
             }
-
-            return modules;
         }
 
         public void Dispose()
@@ -63,7 +58,7 @@ namespace Garlavia.Melmedor.Infrastructure.Hosting
         /// <summary>
         /// A catalog of the assembly's types that load, with every member MEF reads.
         /// </summary>
-        public static TypeCatalog CreateCatalog(Assembly assembly)
+        private static TypeCatalog CreateCatalog(Assembly assembly)
         {
             Type[] types;
             try

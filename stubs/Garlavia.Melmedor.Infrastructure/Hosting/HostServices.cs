@@ -1,6 +1,5 @@
 // Stand-in for the host program's shared services (Garlavia.Melmedor.Infrastructure); not the real one.
 using System;
-using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Windows.Input;
@@ -26,53 +25,27 @@ namespace Garlavia.Melmedor.Infrastructure.Hosting
     /// <summary>
     /// The host's one event aggregator.
     /// </summary>
+    [Export(typeof(IEventAggregator))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public class HostEvents
+    public class HostEvents : EventAggregator
     {
-        public HostEvents()
-        {
-            EventAggregator = new EventAggregator();
-        }
-
-        [Export(typeof(IEventAggregator))]
-        public IEventAggregator EventAggregator { get; private set; }
     }
 
     /// <summary>
     /// Which view the host's main window shows. The command that shows the data view is exported
     /// as "MainView_Data", the name drivers give as DriverInformation.DefaultView.
     /// </summary>
-    [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public class MainViewSelector : INotifyPropertyChanged
+    public class MainViewSelector
     {
-        public const string DataView = "MainView_Data";
-
-        private string _currentView;
+        private const string DataView = "MainView_Data";
 
         public MainViewSelector()
         {
             ShowDataViewCommand = new DelegateCommand(() => CurrentView = DataView);
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        public string CurrentView
-        {
-            get
-            {
-                return _currentView;
-            }
-            private set
-            {
-                _currentView = value;
-                var handler = PropertyChanged;
-                if (handler != null)
-                {
-                    handler(this, new PropertyChangedEventArgs("CurrentView"));
-                }
-            }
-        }
+        public string CurrentView { get; private set; }
 
         [Export(DataView, typeof(ICommand))]
         public ICommand ShowDataViewCommand { get; private set; }

@@ -11,9 +11,6 @@ namespace Garlavia.Melmedor.Infrastructure.Services
     public interface IDataFileLoader
     {
         /// <returns>The id of the site the file was loaded into.</returns>
-        long LoadFile(string fileName, IRepositoryManager repositoryMgr, bool overwriteExisting);
-
-        /// <returns>The id of the site the file was loaded into.</returns>
         long LoadFile(string fileName, IRepositoryManager repositoryMgr, bool overwriteExisting, ILoggerFacade appLogger);
     }
 }

@@ -20,35 +20,20 @@ namespace Microsoft.Practices.Prism.Commands
 
         public DelegateCommand(Action executeMethod, Func<bool> canExecuteMethod)
         {
-            if (executeMethod == null || canExecuteMethod == null)
-            {
-                throw new ArgumentNullException(executeMethod == null ? "executeMethod" : "canExecuteMethod");
-            }
-
             _executeMethod = executeMethod;
             _canExecuteMethod = canExecuteMethod;
         }
 
         public event EventHandler CanExecuteChanged;
 
-        public bool CanExecute()
+        public bool CanExecute(object parameter)
         {
             return _canExecuteMethod();
         }
 
-        public void Execute()
+        public void Execute(object parameter)
         {
             _executeMethod();
-        }
-
-        bool ICommand.CanExecute(object parameter)
-        {
-            return CanExecute();
-        }
-
-        void ICommand.Execute(object parameter)
-        {
-            Execute();
         }
 
         public void RaiseCanExecuteChanged()

@@ -25,7 +25,6 @@ namespace Modbus.Garlavia.AS950.Simulation
     /// <summary>The calls a test can make fail (FailNext).</summary>
     public enum SimulatedOperation
     {
-        Any,
         ReadInstrumentDescriptor,
         ReadTime,
         ReadFile,
@@ -48,7 +47,13 @@ namespace Modbus.Garlavia.AS950.Simulation
     public class SimulatedAS950
     {
         public const ushort AS950InstrumentId = 0x85;
-        public const int DataLogCapacity = 2000;
+        private const int DataLogCapacity = 2000;
+        private const float BootFirmwareVersion = 1.05f;
+        private const ushort GeneralSettingsVersion = 3;
+        private const ushort ProgramTemplateVersion = 5;
+        private const int RebootDelay = 2000;
+        private const int DetectionReads = 3;
+        private const int ProgramSequencePolls = 1;
 
         private static readonly Dictionary<string, SimulatedAS950> Plugged = new Dictionary<string, SimulatedAS950>();
         private static readonly object PluggedLock = new object();
@@ -67,22 +72,14 @@ namespace Modbus.Garlavia.AS950.Simulation
         private float? _installedFirmwareVersion;
         private int _detectionReadsLeft;
 
-        private SimulatedAS950(string portName, string deviceDescription, bool isUsbSerial)
+        private SimulatedAS950(string portName)
         {
             PortName = portName;
-            DeviceDescription = deviceDescription;
-            IsUsbSerial = isUsbSerial;
+            DeviceDescription = "Garlavia AS950 USB Serial Port";
             InstrumentId = AS950InstrumentId;
             SerialNumber = (95000000 + System.Threading.Interlocked.Increment(ref _instrumentsMade)).ToString(CultureInfo.InvariantCulture);
-            BootFirmwareVersion = 1.05f;
             ApplicationFirmwareVersion = 1.20f;
-            GeneralSettingsVersion = 3;
-            ProgramTemplateVersion = 5;
-            PortSensors = new List<SensorType> { SensorType.AV9000, SensorType.Us9000 };
-            RebootDelay = 2000;
-            DetectionReads = 3;
-            ProgramSequencePolls = 1;
-            MfgSettings = new MfgSettings { SerialNumber = SerialNumber, ManufactureDate = new DateTime(2015, 6, 1) };
+            MfgSettings = new MfgSettings { SerialNumber = SerialNumber };
             ConfigureSettings();
             FillLogs();
         }
@@ -92,16 +89,11 @@ namespace Modbus.Garlavia.AS950.Simulation
 
         public string PortName { get; private set; }
         public string DeviceDescription { get; private set; }
-        public bool IsUsbSerial { get; private set; }
 
         /// <summary>0x85 for an AS950; set another value for a wrong instrument.</summary>
         public ushort InstrumentId { get; set; }
         public string SerialNumber { get; set; }
-        public float BootFirmwareVersion { get; set; }
         public float ApplicationFirmwareVersion { get; set; }
-        public ushort GeneralSettingsVersion { get; set; }
-        public ushort ProgramTemplateVersion { get; set; }
-        public List<SensorType> PortSensors { get; set; }
         public TimeSpan ClockOffset { get; set; }
 
         public GeneralSettings GeneralSettings { get; set; }
@@ -113,25 +105,12 @@ namespace Modbus.Garlavia.AS950.Simulation
         public AlarmLogFile AlarmLog { get; private set; }
         public SampleLogFile SampleLog { get; private set; }
 
-        /// <summary>The last firmware image written.</summary>
-        public byte[] FirmwareImage { get; private set; }
-
-        /// <summary>Milliseconds the port stays away during a reboot.</summary>
-        public int RebootDelay { get; set; }
-
-        /// <summary>Descriptor reads after a reboot that still report detection (IdSnsrAbsent).</summary>
-        public int DetectionReads { get; set; }
-
-        /// <summary>Status polls of a clear or reset that still answer 2 before the work is done.</summary>
-        public int ProgramSequencePolls { get; set; }
-
         public bool IsRebooting { get; private set; }
         public int RebootCount { get; private set; }
 
         public string SiteId
         {
             get { return GeneralSettings.SiteId; }
-            set { GeneralSettings.SiteId = value; }
         }
 
         public DateTime Clock
@@ -143,11 +122,6 @@ namespace Modbus.Garlavia.AS950.Simulation
             }
         }
 
-        public byte DataLogPercentFull
-        {
-            get { return (byte)Math.Min(100, DataLog.RecordCount * 100 / DataLogCapacity); }
-        }
-
         /// <summary>Ports that answer now (plugged and not rebooting), by name.</summary>
         internal static List<PortInfo> Ports
         {
@@ -156,15 +130,15 @@ namespace Modbus.Garlavia.AS950.Simulation
                 lock (PluggedLock)
                 {
                     return Plugged.Values.Where(i => !i.IsRebooting).OrderBy(i => i.PortName)
-                        .Select(i => new PortInfo(i.PortName, i.DeviceDescription, i.IsUsbSerial)).ToList();
+                        .Select(i => new PortInfo(i.PortName, i.DeviceDescription, true)).ToList();
                 }
             }
         }
 
         /// <summary>Plugs a new instrument in at the port; it holds a small set of records in every log.</summary>
-        public static SimulatedAS950 Plug(string portName, string deviceDescription = "Garlavia AS950 USB Serial Port", bool isUsbSerial = true)
+        public static SimulatedAS950 Plug(string portName)
         {
-            var instrument = new SimulatedAS950(portName, deviceDescription, isUsbSerial);
+            var instrument = new SimulatedAS950(portName);
             lock (PluggedLock)
             {
                 if (Plugged.ContainsKey(portName))
@@ -191,23 +165,18 @@ namespace Modbus.Garlavia.AS950.Simulation
             RaisePortsChanged(instrument);
         }
 
-        public static SimulatedAS950 AtPort(string portName)
+        /// <summary>The instrument plugged in at the port, null when none is or it is rebooting.</summary>
+        internal static SimulatedAS950 Responding(string portName)
         {
             lock (PluggedLock)
             {
                 SimulatedAS950 instrument;
-                return portName != null && Plugged.TryGetValue(portName, out instrument) ? instrument : null;
+                return portName != null && Plugged.TryGetValue(portName, out instrument) && !instrument.IsRebooting ? instrument : null;
             }
         }
 
-        internal static SimulatedAS950 Responding(string portName)
-        {
-            var instrument = AtPort(portName);
-            return instrument != null && !instrument.IsRebooting ? instrument : null;
-        }
-
-        /// <summary>The next count calls of the operation (Any: of any kind) fail with the error.</summary>
-        public void FailNext(int count, ModbusErrors.ModbusErrorCodes error, SimulatedOperation operation = SimulatedOperation.Any)
+        /// <summary>The next count calls of the operation fail with the error.</summary>
+        public void FailNext(int count, ModbusErrors.ModbusErrorCodes error, SimulatedOperation operation)
         {
             lock (_sync)
             {
@@ -242,8 +211,8 @@ namespace Modbus.Garlavia.AS950.Simulation
                     GeneralSettingsVersion = GeneralSettingsVersion,
                     ProgramTemplateVersion = ProgramTemplateVersion,
                     TimeZoneId = GeneralSettings.TimeZoneId,
-                    DataLogPercentFull = DataLogPercentFull,
-                    PortSensors = new List<SensorType>(PortSensors)
+                    DataLogPercentFull = (byte)Math.Min(100, DataLog.RecordCount * 100 / DataLogCapacity),
+                    PortSensors = new List<SensorType> { SensorType.AV9000, SensorType.Us9000 }
                 };
             }
         }
@@ -295,7 +264,7 @@ namespace Modbus.Garlavia.AS950.Simulation
                 {
                     return ModbusErrors.ModbusErrorCodes.Timeout;
                 }
-                var failure = _failures.FirstOrDefault(f => f.Item1 == SimulatedOperation.Any || f.Item1 == operation);
+                var failure = _failures.FirstOrDefault(f => f.Item1 == operation);
                 if (failure != null)
                 {
                     _failures.Remove(failure);
@@ -355,8 +324,7 @@ namespace Modbus.Garlavia.AS950.Simulation
                 switch (fileType)
                 {
                     case FileType.ProgramSettings:
-                        var programSettings = new ProgramSettings();
-                        programSettings.LoadFromStream(new MemoryStream(data));
+                        var programSettings = FileSection.Load<ProgramSettings>(new MemoryStream(data));
                         if (programSettings.FormatVersion != ProgramTemplateVersion)
                         {
                             return ModbusErrors.ModbusErrorCodes.IllegalDataValue;
@@ -364,8 +332,7 @@ namespace Modbus.Garlavia.AS950.Simulation
                         ProgramSettings = programSettings;
                         return ModbusErrors.ModbusErrorCodes.NoErr;
                     case FileType.GeneralSettings:
-                        var generalSettings = new GeneralSettings();
-                        generalSettings.LoadFromStream(new MemoryStream(data));
+                        var generalSettings = FileSection.Load<GeneralSettings>(new MemoryStream(data));
                         if (generalSettings.FormatVersion != GeneralSettingsVersion)
                         {
                             return ModbusErrors.ModbusErrorCodes.IllegalDataValue;
@@ -373,9 +340,7 @@ namespace Modbus.Garlavia.AS950.Simulation
                         GeneralSettings = generalSettings;
                         return ModbusErrors.ModbusErrorCodes.NoErr;
                     case FileType.ManufacturerSettings:
-                        var mfgSettings = new MfgSettings();
-                        mfgSettings.LoadFromStream(new MemoryStream(data));
-                        MfgSettings = mfgSettings;
+                        MfgSettings = FileSection.Load<MfgSettings>(new MemoryStream(data));
                         return ModbusErrors.ModbusErrorCodes.NoErr;
                     case FileType.Firmware:
                         float? version = FirmwareVersionOf(data);
@@ -383,7 +348,6 @@ namespace Modbus.Garlavia.AS950.Simulation
                         {
                             return ModbusErrors.ModbusErrorCodes.FileXfrTxFail;
                         }
-                        FirmwareImage = data;
                         _installedFirmwareVersion = version;
                         _rebootRequested = true;
                         return ModbusErrors.ModbusErrorCodes.NoErr;
@@ -422,7 +386,7 @@ namespace Modbus.Garlavia.AS950.Simulation
                 case 32780: work = EventLog.Clear; break;
                 case 32782: work = SampleLog.Clear; break;
                 case 32783: work = FileLog.Clear; break;
-                case 32773: work = () => { ProgramSettings = new ProgramSettings(); GeneralSettings = new GeneralSettings(); }; break;
+                case 32773: work = ResetSettings; break;
                 default:
                     result = 0;
                     return ModbusErrors.ModbusErrorCodes.IllegalDataValue;
@@ -461,7 +425,7 @@ namespace Modbus.Garlavia.AS950.Simulation
         }
 
         /// <summary>Drops the port now and brings it back after RebootDelay ms.</summary>
-        public void Reboot()
+        private void Reboot()
         {
             lock (_sync)
             {
@@ -477,14 +441,19 @@ namespace Modbus.Garlavia.AS950.Simulation
                     {
                         ApplicationFirmwareVersion = _installedFirmwareVersion.Value;
                         _installedFirmwareVersion = null;
-                        ProgramSettings = new ProgramSettings();
-                        GeneralSettings = new GeneralSettings();
+                        ResetSettings();
                     }
                     _detectionReadsLeft = DetectionReads;
                     IsRebooting = false;
                 }
                 RaisePortsChanged(this);
             });
+        }
+
+        private void ResetSettings()
+        {
+            ProgramSettings = new ProgramSettings();
+            GeneralSettings = new GeneralSettings();
         }
 
         private static void RaisePortsChanged(SimulatedAS950 instrument)
@@ -619,8 +588,7 @@ namespace Modbus.Garlavia.AS950.Simulation
             }
 
             AlarmLog = new AlarmLogFile();
-            var velocity = DataLog.Channels[0];
-            var channelInfo = new ChannelInformation { ChannelSource = velocity.ChannelSource, ChannelParameter = velocity.ChannelParameter, BaseUnit = velocity.BaseUnit, UserUnit = velocity.UserUnit };
+            var channelInfo = DataLog.Channels[0];
             AlarmLog.Records.Add(new AlarmLogEntry { RecordTime = start.AddHours(3), AlarmType = AlarmType.System, AlarmStatus = AlarmStatusType.Active, SystemAlarmSource = SystemAlarmSourceType.BottleChange });
             AlarmLog.Records.Add(new AlarmLogEntry { RecordTime = start.AddHours(3).AddMinutes(5), AlarmType = AlarmType.System, AlarmStatus = AlarmStatusType.Cleared, SystemAlarmSource = SystemAlarmSourceType.BottleChange });
             AlarmLog.Records.Add(new AlarmLogEntry { RecordTime = start.AddHours(5), AlarmType = AlarmType.Channel, AlarmStatus = AlarmStatusType.Active, AlarmDataValue = 1.85f, TriggerType = ChannelAlarmTriggerType.High, Channel = channelInfo });

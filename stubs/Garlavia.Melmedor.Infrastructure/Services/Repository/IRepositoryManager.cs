@@ -1,6 +1,5 @@
 // Stand-in for the host program's repository interfaces (Garlavia.Melmedor.Infrastructure); not the real one.
 using System;
-using System.Collections.Generic;
 using Garlavia.Melmedor.DataModel;
 
 namespace Garlavia.Melmedor.Infrastructure.Services.Repository
@@ -12,8 +11,6 @@ namespace Garlavia.Melmedor.Infrastructure.Services.Repository
 
         /// <summary>Stores the entity and returns it.</summary>
         T AddEntity(T entity);
-
-        IList<T> GetAll();
     }
 
     public interface IRepositoryManager

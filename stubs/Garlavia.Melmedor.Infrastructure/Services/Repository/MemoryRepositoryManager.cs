@@ -8,15 +8,13 @@ using Garlavia.Melmedor.DataModel;
 namespace Garlavia.Melmedor.Infrastructure.Services.Repository
 {
     /// <summary>
-    /// The "MemoryRepository": entities live in lists for the life of the process.
+    /// The "MemoryRepository": sites live in a list for the life of the process.
     /// </summary>
     [Export(typeof(IRepositoryManager))]
     [PartCreationPolicy(CreationPolicy.Shared)]
     public class MemoryRepositoryManager : IRepositoryManager
     {
-        public const string MemoryRepositoryName = "MemoryRepository";
-
-        private readonly MemoryRepository<Site> _sites = new MemoryRepository<Site>((site, id) => site.Id = id);
+        private readonly SiteRepository _sites = new SiteRepository();
 
         public bool IsConnected { get; private set; }
 
@@ -24,7 +22,7 @@ namespace Garlavia.Melmedor.Infrastructure.Services.Repository
 
         public void Connect(string repositoryName)
         {
-            if (repositoryName != MemoryRepositoryName)
+            if (repositoryName != "MemoryRepository")
                 throw new ArgumentException(string.Format("Unknown repository '{0}'.", repositoryName), "repositoryName");
             IsConnected = true;
         }
@@ -33,50 +31,36 @@ namespace Garlavia.Melmedor.Infrastructure.Services.Repository
         {
             _sites.Clear();
         }
-    }
 
-    /// <summary>
-    /// A list of entities; each added entity gets the next id through the given setter.
-    /// </summary>
-    public class MemoryRepository<T> : IRepository<T> where T : class
-    {
-        private readonly List<T> _entities = new List<T>();
-        private readonly Action<T, long> _setId;
-        private long _lastId;
-
-        public MemoryRepository(Action<T, long> setId)
+        /// <summary>
+        /// Each added site gets the next id.
+        /// </summary>
+        private class SiteRepository : IRepository<Site>
         {
-            _setId = setId;
-        }
+            private readonly List<Site> _entities = new List<Site>();
+            private long _lastId;
 
-        public T GetSingle(Func<T, bool> predicate)
-        {
-            lock (_entities)
-                return _entities.Single(predicate);
-        }
-
-        public T AddEntity(T entity)
-        {
-            if (entity == null)
-                throw new ArgumentNullException("entity");
-            lock (_entities)
+            public Site GetSingle(Func<Site, bool> predicate)
             {
-                _setId(entity, ++_lastId);
-                _entities.Add(entity);
+                lock (_entities)
+                    return _entities.Single(predicate);
             }
-            return entity;
-        }
 
-        public IList<T> GetAll()
-        {
-            lock (_entities)
-                return _entities.ToList();
-        }
+            public Site AddEntity(Site entity)
+            {
+                lock (_entities)
+                {
+                    entity.Id = ++_lastId;
+                    _entities.Add(entity);
+                }
+                return entity;
+            }
 
-        public void Clear()
-        {
-            lock (_entities)
-                _entities.Clear();
+            public void Clear()
+            {
+                lock (_entities)
+                    _entities.Clear();
+            }
         }
     }
 }

@@ -14,9 +14,6 @@ namespace Microsoft.Practices.Prism.MefExtensions.Modularity
         public ModuleExportAttribute(Type moduleType)
             : base(typeof(IModule))
         {
-            ModuleType = moduleType;
         }
-
-        public Type ModuleType { get; private set; }
     }
 }
