@@ -5,5 +5,11 @@ namespace Garlavia.Melmedor.Infrastructure
 {
     public class EventArgs<T> : EventArgs
     {
+        public EventArgs(T value)
+        {
+            Value = value;
+        }
+
+        public T Value { get; private set; }
     }
 }

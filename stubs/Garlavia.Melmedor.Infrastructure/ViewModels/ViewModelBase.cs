@@ -54,7 +54,7 @@ namespace Garlavia.Melmedor.Infrastructure.ViewModels
             var handler = CloseWindowEvent;
             if (handler != null)
             {
-                handler(this, new EventArgs<bool>());
+                handler(this, new EventArgs<bool>(true));
             }
         }
 
