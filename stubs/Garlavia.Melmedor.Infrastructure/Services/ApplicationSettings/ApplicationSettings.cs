@@ -45,7 +45,7 @@ namespace Garlavia.Melmedor.Infrastructure.Services.ApplicationSettings
                 lock (_settings)
                 {
                     string value;
-                    return _settings.TryGetValue(key, out value) ? value : string.Empty;
+                    return _settings.TryGetValue(key, out value) ? value : null;
                 }
             }
             set

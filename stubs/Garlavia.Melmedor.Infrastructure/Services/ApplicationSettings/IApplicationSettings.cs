@@ -6,7 +6,7 @@ namespace Garlavia.Melmedor.Infrastructure.Services.ApplicationSettings
     /// </summary>
     public interface IApplicationSettings
     {
-        /// <summary>A setting that does not exist reads as an empty string.</summary>
+        /// <summary>A setting that does not exist reads as null.</summary>
         string this[string key] { get; set; }
 
         bool SettingExists(string key);
