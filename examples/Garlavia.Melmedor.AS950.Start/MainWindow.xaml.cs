@@ -1,9 +1,11 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using CommonServiceLocator;
+using Garlavia.Melmedor.DataModel;
 using Garlavia.Melmedor.Infrastructure.Drivers;
 using Garlavia.Melmedor.Infrastructure.Instruments;
 using Garlavia.Melmedor.Infrastructure.Services;
@@ -23,6 +25,7 @@ namespace Garlavia.Melmedor.AS950.Start
         private readonly IServiceLocator _locator;
         private readonly DriverInformation _driver;
         private readonly IInstrument _instrument;
+        private readonly ISensorDiagnosticsView _sensorDiagnosticsView;
 
         public MainWindow(IServiceLocator locator)
         {
@@ -34,6 +37,8 @@ namespace Garlavia.Melmedor.AS950.Start
             ConnectTab.Content = connectView;
             ToolsTab.Content = locator.GetInstance<IInstrumentToolsView>(_driver.InstrumentToolsViewName);
             ImportTab.Content = locator.GetInstance<object>(_driver.ImportFromUsbViewName);
+            _sensorDiagnosticsView = locator.GetInstance<ISensorDiagnosticsView>(((int)InstrumentType.AS950).ToString(CultureInfo.InvariantCulture));
+            DiagnosticsPanel.Content = _sensorDiagnosticsView;
             ConnectButton.SetBinding(IsEnabledProperty, new Binding("CanConnect") { Source = connectView });
             DataContext = _instrument;
             Closed += (s, e) => (connectView as IDisposable)?.Dispose();
@@ -77,8 +82,14 @@ namespace Garlavia.Melmedor.AS950.Start
                 var loader = _locator.GetInstance<IDataFileLoader>(Path.GetExtension(fileName).Substring(1).ToLowerInvariant());
                 var id = loader.LoadFile(fileName, repositoryManager, true, _locator.GetInstance<ILoggerFacade>());
                 var site = repositoryManager.Sites.GetSingle(s => s.Id == id);
+                DiagnosticRecords.ItemsSource = site.SensorDiagnosticData.ToList();
                 Status.Text = string.Format("{0}: site '{1}', {2} measurements, {3} events", Path.GetFileName(fileName), site.SiteId, site.MeasurementData.Count, site.EventLogData.Count);
             });
+        }
+
+        private void OnDiagnosticRecordSelected(object sender, RoutedEventArgs e)
+        {
+            Run(() => _sensorDiagnosticsView.SelectedDiagnosticRecord = DiagnosticRecords.SelectedItem as SensorDiagnosticRecord);
         }
 
         private void Run(Action action)

@@ -71,8 +71,9 @@ namespace Garlavia.Melmedor.DataModel
 
     /// <summary>
     /// Sensor values as stored in SensorDiagnosticRecord.Sensor and PortInformationRecord.ConnectedSensor.
-    /// A file log record's module name shares a value only where it clearly names the same sensor:
-    /// Velocity (Doppler) = AV9000, LevelSonar = US9000.
+    /// A file log record's module name shares the value of the sensor it names: FlowSonar = FloDar,
+    /// LevelSonar = US9000, Velocity (Doppler) = AV9000, PressureTransducer = FloTote,
+    /// MultipleElement (data concentrator) = pH.
     /// </summary>
     public enum SensorType
     {
@@ -81,16 +82,16 @@ namespace Garlavia.Melmedor.DataModel
         NotDetected = 2,
         OnboardLogger = 3,
         FloDarSensor = 4,
+        FlowSonar = FloDarSensor,
         FloToteSensor = 5,
+        PressureTransducer = FloToteSensor,
         AV9000Sensor = 6,
         Velocity = AV9000Sensor,
         US9000Sensor = 7,
         LevelSonar = US9000Sensor,
         SVSSensor = 8,
         pHSensor = 9,
-        FlowSonar = 10,
-        PressureTransducer = 11,
-        MultipleElement = 12
+        MultipleElement = pHSensor
     }
 
     public enum ChannelType
