@@ -33,6 +33,7 @@ namespace Garlavia.Melmedor.AS950.Start
             _locator = locator;
             _driver = locator.GetInstance<IAvailableDrivers>().Drivers.Single();
             _instrument = locator.GetInstance<IInstrument>(_driver.InstrumentTypeName);
+            locator.GetInstance<IInstrumentConnectionManager>().Instrument = _instrument;
             var connectView = locator.GetInstance<IInstrumentConnectSettingsView>(_driver.ConnectDialogViewName);
             ConnectTab.Content = connectView;
             ToolsTab.Content = locator.GetInstance<IInstrumentToolsView>(_driver.InstrumentToolsViewName);
@@ -46,11 +47,7 @@ namespace Garlavia.Melmedor.AS950.Start
 
         private void OnConnect(object sender, RoutedEventArgs e)
         {
-            Run(() =>
-            {
-                _locator.GetInstance<IInstrumentConnectionManager>().Instrument = _instrument;
-                _instrument.Connect();
-            });
+            Run(_instrument.Connect);
         }
 
         private void OnDisconnect(object sender, RoutedEventArgs e)
