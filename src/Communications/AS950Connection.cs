@@ -225,11 +225,15 @@ namespace Garlavia.Melmedor.AS950.Communications
 
         public void Connect()
         {
-            // Set directly on the calling thread; later changes go through the dispatcher. A
-            // failed connect is handled by the catch blocks below, which report nothing to the
-            // caller; only the state and the log show it.
-            ConnectState = ConnectState.Connecting;
-            SiteId = string.Empty;
+            // Set directly on the calling thread, unless the port is already connected (ConnectNow
+            // then changes nothing); later changes go through the dispatcher. A failed connect is
+            // handled by the catch blocks below, which report nothing to the caller; only the
+            // state and the log show it.
+            if (ModbusSerial == null || !ModbusSerial.Connected)
+            {
+                ConnectState = ConnectState.Connecting;
+                SiteId = string.Empty;
+            }
             Action connectAction = () =>
             {
                 try
@@ -478,64 +482,71 @@ namespace Garlavia.Melmedor.AS950.Communications
             }
 
             // Byte counts from each file read are forwarded to progressStatus as BytesTransferred
-            // and TotalBytesToTransfer.
-            modbusMaster.OnXferProgressEvent += (object sender, FileTransferState state, ulong bytes, ulong maxBytes) =>
+            // and TotalBytesToTransfer, until the download ends.
+            XferProgressEventHandler progressHandler = (object sender, FileTransferState state, ulong bytes, ulong maxBytes) =>
             {
                 var progress = new FileTransferProgress { BytesTransferred = bytes, TotalBytesToTransfer = maxBytes };
                 progressStatus.Report(progress);
             };
+            modbusMaster.OnXferProgressEvent += progressHandler;
+            try
+            {
+                CancelIfRequested();
+                progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_InstrumentDescriptor });
+                Stream instrumentDescriptor = DownloadInstrumentDescriptorFromInstrument();
 
-            CancelIfRequested();
-            progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_InstrumentDescriptor });
-            Stream instrumentDescriptor = DownloadInstrumentDescriptorFromInstrument();
-
-            CancelIfRequested();
-            progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_ProgramSettings });
-            Stream programSettings = DownloadFileBytes(FileType.ProgramSettings);
+                CancelIfRequested();
+                progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_ProgramSettings });
+                Stream programSettings = DownloadFileBytes(FileType.ProgramSettings);
             
-            CancelIfRequested();
-            progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_GeneralSettings });
-            Stream generalSettings = DownloadFileBytes(FileType.GeneralSettings);
+                CancelIfRequested();
+                progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_GeneralSettings });
+                Stream generalSettings = DownloadFileBytes(FileType.GeneralSettings);
             
-            CancelIfRequested();
-            progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_ManufacturerSettings });
-            Stream manufacturerSettings = DownloadFileBytes(FileType.ManufacturerSettings);
+                CancelIfRequested();
+                progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_ManufacturerSettings });
+                Stream manufacturerSettings = DownloadFileBytes(FileType.ManufacturerSettings);
             
-            CancelIfRequested();
-            progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_DataLog });
-            Stream dataLog = DownloadFileBytes(FileType.DataLog);
+                CancelIfRequested();
+                progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_DataLog });
+                Stream dataLog = DownloadFileBytes(FileType.DataLog);
             
-            CancelIfRequested();
-            progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_EventLog });
-            Stream eventLog = DownloadFileBytes(FileType.EventLog);
+                CancelIfRequested();
+                progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_EventLog });
+                Stream eventLog = DownloadFileBytes(FileType.EventLog);
             
-            CancelIfRequested();
-            progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_FileLog });
-            Stream fileLog = DownloadFileBytes(FileType.FileLog);
+                CancelIfRequested();
+                progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_FileLog });
+                Stream fileLog = DownloadFileBytes(FileType.FileLog);
 
-            CancelIfRequested();
-            progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_AlarmLog });
-            Stream alarmLog = DownloadFileBytes(FileType.AlarmLog);
+                CancelIfRequested();
+                progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_AlarmLog });
+                Stream alarmLog = DownloadFileBytes(FileType.AlarmLog);
 
-            CancelIfRequested();
-            progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_SampleLog });
-            Stream sampleLog = DownloadFileBytes(FileType.SampleLog);
+                CancelIfRequested();
+                progressStatus.Report(new FileTransferProgress { StatusMessage = Resources.AS950_Communications_AS950Connection_DownloadData_DownloadInProgress_SampleLog });
+                Stream sampleLog = DownloadFileBytes(FileType.SampleLog);
 
-            // Each key selects the SiteFile loader used in CreateSiteFileInstance. A key added
-            // twice throws.
-            var dictionary = new Dictionary<DownloadTaskType, Stream>();
-            dictionary.Add(DownloadTaskType.InstrumentDescriptor, instrumentDescriptor);
-            dictionary.Add(DownloadTaskType.ProgramSettings, programSettings);
-            dictionary.Add(DownloadTaskType.GeneralSettings, generalSettings);
-            dictionary.Add(DownloadTaskType.MfgSettings, manufacturerSettings);
-            dictionary.Add(DownloadTaskType.DataLog, dataLog);
-            dictionary.Add(DownloadTaskType.EventLog, eventLog);
-            dictionary.Add(DownloadTaskType.FileLog, fileLog);
-            dictionary.Add(DownloadTaskType.AlarmLog, alarmLog);
-            dictionary.Add(DownloadTaskType.SampleLog, sampleLog);
+                // Each key selects the SiteFile loader used in CreateSiteFileInstance. A key added
+                // twice throws.
+                var dictionary = new Dictionary<DownloadTaskType, Stream>();
+                dictionary.Add(DownloadTaskType.InstrumentDescriptor, instrumentDescriptor);
+                dictionary.Add(DownloadTaskType.ProgramSettings, programSettings);
+                dictionary.Add(DownloadTaskType.GeneralSettings, generalSettings);
+                dictionary.Add(DownloadTaskType.MfgSettings, manufacturerSettings);
+                dictionary.Add(DownloadTaskType.DataLog, dataLog);
+                dictionary.Add(DownloadTaskType.EventLog, eventLog);
+                dictionary.Add(DownloadTaskType.FileLog, fileLog);
+                dictionary.Add(DownloadTaskType.AlarmLog, alarmLog);
+                dictionary.Add(DownloadTaskType.SampleLog, sampleLog);
 
-            CancelIfRequested();
-            return CreateSiteFileInstance(dictionary);
+                CancelIfRequested();
+                return CreateSiteFileInstance(dictionary);
+            }
+            finally
+            {
+                modbusMaster.OnXferProgressEvent -= progressHandler;
+            }
         }
 
         /// <summary>
@@ -662,6 +673,8 @@ namespace Garlavia.Melmedor.AS950.Communications
         {
             Action action = () =>
             {
+                var sw = new CancellationTokenSource();
+                var swReboot = new CancellationTokenSource();
                 try
                 {
                     Logger.Log("AS950 restoring factory defaults", Category.Info, Priority.None);
@@ -674,7 +687,6 @@ namespace Garlavia.Melmedor.AS950.Communications
                     // Reports RestoringFactoryDefaults and the elapsed seconds once a second from
                     // a pool thread. It runs until sw is cancelled, so progressStatus.Report is
                     // called from a thread other than the pump.
-                    var sw = new CancellationTokenSource();
                     CancellationToken restoreFactoryDefaultsCancellationToken = sw.Token;
                     Task.Factory.StartNew(() =>
                                             {
@@ -707,7 +719,6 @@ namespace Garlavia.Melmedor.AS950.Communications
                     Logger.Log("Program sequence for restoring factory defaults was executed successfully.", Category.Debug, Priority.None);
                     sw.Cancel();
 
-                    var swReboot = new CancellationTokenSource();
                     CancellationToken rebootCancellationToken = swReboot.Token;
                     Task.Factory.StartNew(() =>
                     {
@@ -764,6 +775,12 @@ namespace Garlavia.Melmedor.AS950.Communications
                     var payload = new AS950ConnectionPayloadBase { Exception = exception };
                     completionStatus.Report(payload);
                     Logger.Log("AS950 restore factory defaults failed", Category.Info, Priority.None);
+                }
+                finally
+                {
+                    // Both progress tickers stop however the restore ends.
+                    sw.Cancel();
+                    swReboot.Cancel();
                 }
             };
 
@@ -985,7 +1002,8 @@ namespace Garlavia.Melmedor.AS950.Communications
         }
 
         /// <summary>
-        /// Releases the serial connection once and sets Disposed on every call.
+        /// Stops the operation pump and releases the serial connection once, and sets Disposed on
+        /// every call.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -993,6 +1011,7 @@ namespace Garlavia.Melmedor.AS950.Communications
             {
                 if (disposing)
                 {
+                    OperationPumpCancellationTokenSource.Cancel();
                     if (ModbusSerial != null)
                     {
                         ModbusSerial.Dispose();

@@ -26,6 +26,12 @@ namespace Garlavia.Melmedor.AS950.Tests
                 Host.Connection.Connect();
                 Host.WaitUntil(() => Host.Connection.ConnectState == ConnectState.Connected);
                 Host.WaitUntil(() => Host.Connection.SiteId == instrument.SiteId);
+
+                // Connecting again while connected leaves the state and the Site ID as they are.
+                Host.Connection.Connect();
+                Thread.Sleep(1000);
+                Assert.Equal(ConnectState.Connected, Host.Connection.ConnectState);
+                Assert.Equal(instrument.SiteId, Host.Connection.SiteId);
                 Host.Connection.Disconnect();
                 Host.WaitUntil(() => Host.Connection.ConnectState == ConnectState.Disconnected);
             }

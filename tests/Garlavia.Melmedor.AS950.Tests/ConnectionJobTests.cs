@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Garlavia.Melmedor.AS950.ClearData;
 using Garlavia.Melmedor.AS950.Communications;
 using Garlavia.Melmedor.AS950.Communications.Payloads;
@@ -143,6 +145,21 @@ namespace Garlavia.Melmedor.AS950.Tests
                 Assert.Equal(new GeneralSettings().SiteId, instrument.SiteId);
                 Host.WaitUntil(() => Host.Connection.ConnectState == ConnectState.Connected && Host.Connection.SiteId == instrument.SiteId);
                 Assert.Contains(progress.Reports, r => r.ConnectionTaskType == ConnectionTaskType.RebootingLogger);
+
+                // When the instrument is gone after the reboot, the failure is reported and the
+                // progress stops.
+                progress = new Recorder<RestoreFactoryDefaultsProgress>();
+                Task.Run(() =>
+                {
+                    Host.WaitUntil(() => instrument.RebootCount == 2);
+                    SimulatedAS950.Unplug("COM43");
+                });
+                payload = Host.Complete<AS950ConnectionPayloadBase>(s => Host.Connection.RestoreFactoryDefaults(s, progress), 400000);
+                Assert.NotNull(payload.Exception);
+                Thread.Sleep(1500);
+                var reports = progress.Reports.Count;
+                Thread.Sleep(2500);
+                Assert.Equal(reports, progress.Reports.Count);
             }
             finally
             {
@@ -172,6 +189,13 @@ namespace Garlavia.Melmedor.AS950.Tests
                 Assert.Equal(programSettings, Sim.Bytes(instrument.ProgramSettings));
                 Assert.Contains(progress.Reports, r => r.ConnectionTaskType == ConnectionTaskType.WritingFirmwareToLogger && r.PercentComplete == 100f);
                 Host.WaitUntil(() => Host.Connection.ConnectState == ConnectState.Connected && Host.Connection.SiteId == siteId);
+
+                // An image that leaves the logger older than the file's version fails the update.
+                File.WriteAllText(Path.Combine(folder, "AS950_0_133_P01_AC_V1_40.bin"), "VERSION=1.35\nimage");
+                file = new FirmwareFile(Path.Combine(folder, "AS950_0_133_P01_AC_V1_40.bin"));
+                payload = Host.Complete<AS950ConnectionPayloadBase>(s => Host.Connection.UpdateFirmware(file, false, s, progress), 400000);
+                Assert.NotNull(payload.Exception);
+                Assert.Equal(1.35f, instrument.ApplicationFirmwareVersion);
             }
             finally
             {
