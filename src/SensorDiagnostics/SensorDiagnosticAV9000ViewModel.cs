@@ -323,6 +323,8 @@ namespace Garlavia.Melmedor.AS950.SensorDiagnostics
                 {
                     _diagRecord = null;
                     SensorDiagnosticData = null;
+                    SubMeasurements = new List<ExpandoObject>();
+                    SpectrumDisplayData = null;
                     // A null property name tells WPF that every binding must refresh, so all the
                     // reading getters fall back to their empty values.
                     OnPropertyChanged(null);
@@ -400,10 +402,12 @@ namespace Garlavia.Melmedor.AS950.SensorDiagnostics
             }
             catch
             {
-                // Any failure while parsing leaves no data, so getters return empty values and
-                // UpdateGraph does nothing.
+                // Any failure while parsing leaves no record and no data, so getters return empty
+                // values, the plot is emptied and UpdateGraph does nothing.
+                _diagRecord = null;
                 SensorDiagnosticData = null;
                 SubMeasurements = new List<ExpandoObject>();
+                SpectrumDisplayData = null;
             }
             finally
             {

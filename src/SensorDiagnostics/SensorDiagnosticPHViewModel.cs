@@ -267,7 +267,9 @@ public class SensorDiagnosticPHViewModel : SensorDiagnosticViewModelBase
                 return;
                 }
 
-            // Transfer values
+            // Transfer values. Cleared first, so XML that fails to parse shows nothing of the
+            // previous record.
+            _diagRecord = null;
             _diagRecord = this.SelectedDiagnosticRecord.Data.FromXml<FileLogRecord>();
             this.SensorDiagnosticData = _diagRecord.RecordBody as IpHRecordBody;
             // Sub-measurements are numbered from 1 in their stored order and supply the x values

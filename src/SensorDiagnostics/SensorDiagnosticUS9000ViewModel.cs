@@ -252,6 +252,7 @@ namespace Garlavia.Melmedor.AS950.SensorDiagnostics
             }
             catch
             {
+                _diagRecord = null;
                 SensorDiagnosticData = null;
                 GraphData = null;
             }
