@@ -301,6 +301,9 @@ namespace Garlavia.Melmedor.AS950.Dialogs.ClearData
 				{
 					// Only on explicit disposal; pairs with the AddListener in the constructor.
 					PropertyChangedEventManager.RemoveListener(this._instrumentConnectionManager, this, String.Empty);
+					// A dialog closed during a clear leaves the timer running; it is stopped here.
+					this.Timer.Stop();
+					this.Timer.Tick -= this.TimerTick;
 				}
 			}
 

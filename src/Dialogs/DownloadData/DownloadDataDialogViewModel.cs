@@ -393,6 +393,7 @@ namespace Garlavia.Melmedor.AS950.Dialogs.DownloadData
             }
 
             // If auto export is enabled...
+            FileStream fs = null;
             try
             {
                 if (AutoExportEnabled)
@@ -474,7 +475,7 @@ namespace Garlavia.Melmedor.AS950.Dialogs.DownloadData
                     }
 
                     // Open a streamWriter to the Exported data file.
-                    var fs = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite);
+                    fs = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite);
                     var sw = new StreamWriter(fs, Encoding.UTF8);
 
                     // Add new line for data to be appended after header.
@@ -502,6 +503,11 @@ namespace Garlavia.Melmedor.AS950.Dialogs.DownloadData
             }
             catch (Exception ex)
             {
+                // A failed export releases its file.
+                if (fs != null)
+                {
+                    fs.Close();
+                }
                 throw new AS950Exception(Resources.AS950_Dialogs_DownloadData_DownloadDialogViewModel_ExportData_Error_UnexpectedExportFailure,
                         "Could not export data to a file. " +
                         "Several things can cause this problem. " +
@@ -582,8 +588,9 @@ namespace Garlavia.Melmedor.AS950.Dialogs.DownloadData
 
         /// <summary>
         /// IsDownloading is set first so Download and Close stay disabled until
-        /// OnDownloadCompletion clears it. Settings are saved before the transfer starts. Only an
-        /// AS950Exception is caught here: it is logged, shown in StatusMessage, and rethrown.
+        /// OnDownloadCompletion clears it, or until the start fails. Settings are saved before the
+        /// transfer starts. Only an AS950Exception is caught here: it is logged, shown in
+        /// StatusMessage, and rethrown.
         /// </summary>
         private void DownloadExecute()
         {
@@ -596,6 +603,7 @@ namespace Garlavia.Melmedor.AS950.Dialogs.DownloadData
             // Assure that instrument is connected.
             if (instrumentConnection == null)
             {
+                IsDownloading = false;
                 throw new NoNullAllowedException("Instrument Connection Manager's Instrument field is null.");
             }
 
@@ -612,6 +620,7 @@ namespace Garlavia.Melmedor.AS950.Dialogs.DownloadData
             {
                 _logger.Log(ex.ToString(), Category.Exception, Priority.High);
                 StatusMessage = ex.Message;
+                IsDownloading = false;
                 throw;
             }
         }
