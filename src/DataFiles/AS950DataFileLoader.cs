@@ -198,10 +198,10 @@ namespace Garlavia.Melmedor.AS950.DataFiles
             DateTime fileDataStart = dataLog.GetDataStartTime();
             DateTime fileDataEnd = dataLog.GetDataEndTime();
 
-            // A range whose end is not after its start is rejected. So a file whose readings all
-            // share one timestamp imports no measurements, and a missing start or end, reported as
-            // DateTime.MinValue, is treated the same way.
-            if ( fileDataStart == DateTime.MinValue || fileDataEnd == DateTime.MinValue || fileDataEnd <= fileDataStart )
+            // A range whose end is before its start is rejected; a file whose readings all share
+            // one timestamp is imported. A missing start or end, reported as DateTime.MinValue, is
+            // rejected too.
+            if ( fileDataStart == DateTime.MinValue || fileDataEnd == DateTime.MinValue || fileDataEnd < fileDataStart )
             {
                 // no valid measurement date range
                 //
