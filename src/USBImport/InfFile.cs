@@ -89,7 +89,14 @@ namespace Garlavia.Melmedor.AS950.USBImport
             var data = new Byte[totalSize];
             try
             {
-                stream.Read(data, 0, totalSize);
+                // A stream may return fewer bytes than asked for, so reading goes on until all
+                // are in or the stream ends.
+                int offset = 0;
+                int count;
+                while (offset < totalSize && (count = stream.Read(data, offset, totalSize - offset)) > 0)
+                {
+                    offset += count;
+                }
             }
             catch (Exception)
             {

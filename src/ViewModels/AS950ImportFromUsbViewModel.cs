@@ -46,6 +46,8 @@ namespace Garlavia.Melmedor.AS950.ViewModels
         private string _destinationFolder;
         private bool _progressbarVisibility;
         private double _progressBarValue;
+        private bool _isProcessing;
+        private bool _isListingOutdated;
 
         [ImportingConstructorAttribute]
         public AS950ImportFromUsbViewModel(ILoggerFacade logger, ICommonDialogService commonDialog,
@@ -161,7 +163,13 @@ namespace Garlavia.Melmedor.AS950.ViewModels
                 IsEnableControls = false;
             }
             // The listing is rebuilt on every event, including after an error, so the grid always
-            // reflects the current drive name.
+            // reflects the current drive name. During a run the worker reads the listing, so it is
+            // rebuilt when the run completes.
+            if (_isProcessing)
+            {
+                _isListingOutdated = true;
+                return;
+            }
             GetDownloadsFromDrive(_usbDriveName);
         }
 
@@ -586,6 +594,7 @@ namespace Garlavia.Melmedor.AS950.ViewModels
                         // A copy of the UI culture is passed because the worker thread does not
                         // take it from the UI thread. The Resources status strings set on the
                         // worker are looked up in that culture.
+                        _isProcessing = true;
                         bw.RunWorkerAsync(CultureManager.UICulture.Clone());
                     }
                     else
@@ -648,10 +657,10 @@ namespace Garlavia.Melmedor.AS950.ViewModels
             var totalFolders = _selectedFolderInformation.Where(a => a.IsSelected).Count();
             // This is integer division, so ProgressBarValue is exactly the sum of all reports, not
             // always 100. For example, 7 selected folders give 90 / 7 = 12 per folder and a
-            // maximum of 10 + 12 × 7 = 94. WorkerProgressChanged treats reaching that value as
-            // done.
-            var progress = 90 / totalFolders;
-            ProgressBarValue = (10 + (90 / totalFolders) * totalFolders);
+            // maximum of 10 + 12 × 7 = 94; more than 90 folders give 1 each. WorkerProgressChanged
+            // treats reaching that value as done.
+            var progress = Math.Max(1, 90 / totalFolders);
+            ProgressBarValue = (10 + progress * totalFolders);
             foreach (var fs in SelectedFolderInformation)
             {
                 // The error flag is reset on every row, selected or not, so results from an
@@ -953,6 +962,12 @@ namespace Garlavia.Melmedor.AS950.ViewModels
             CurrentProgress = 0;
             ProgressbarVisibility = false;
             IsEnableControls = true;
+            _isProcessing = false;
+            if (_isListingOutdated)
+            {
+                _isListingOutdated = false;
+                GetDownloadsFromDrive(_usbDriveName);
+            }
         }
 
         private static string GenerateOutputFileName(string outputDir, string siteName, DateTime time)
