@@ -1521,8 +1521,8 @@ namespace Garlavia.Melmedor.AS950.Communications
         /// <summary>
         /// Sleeps for waitTimeToReconnect ms, then calls ConnectNow once a second for up to 180 s.
         /// Firmware update passes 120 000 ms, which gives 120 + 180 = 300 s in all, matching
-        /// WaitAfterRebootTimeMaximum. If no attempt succeeds, the port is closed and an
-        /// AS950Exception is thrown.
+        /// WaitAfterRebootTimeMaximum. A failed attempt closes the port, so the next one starts
+        /// again. If no attempt succeeds, the port is closed and an AS950Exception is thrown.
         /// </summary>
         private void WaitForRebootToComplete(int waitTimeToReconnect)
         {
@@ -1549,6 +1549,7 @@ namespace Garlavia.Melmedor.AS950.Communications
                     catch (Exception ex)
                     {
                         Logger.Log(string.Format("WaitForRebootToComplete exception. {0}", ex), Category.Exception, Priority.High);
+                        DisconnectNow();
                     }
                     Thread.Sleep(1000);
                 } while (Environment.TickCount - timeout < (180 * 1000));

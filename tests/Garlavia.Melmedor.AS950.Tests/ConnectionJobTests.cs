@@ -12,6 +12,7 @@ using Garlavia.Melmedor.AS950.DownloadData;
 using Garlavia.Melmedor.AS950.FirmwareUpdate;
 using Garlavia.Melmedor.Infrastructure.Communications;
 using Garlavia.Melmedor.Infrastructure.Comparables;
+using Modbus;
 using Modbus.Garlavia.AS950;
 using Modbus.Garlavia.AS950.Simulation;
 using Xunit;
@@ -136,6 +137,8 @@ namespace Garlavia.Melmedor.AS950.Tests
             var instrument = Sim.PlugAndConnect("COM43");
             try
             {
+                // The first read after the reboot fails; the next attempt reconnects.
+                instrument.FailNext(1, ModbusErrors.ModbusErrorCodes.Timeout, SimulatedOperation.ReadInstrumentDescriptor);
                 var progress = new Recorder<RestoreFactoryDefaultsProgress>();
                 var payload = Host.Complete<AS950ConnectionPayloadBase>(s => Host.Connection.RestoreFactoryDefaults(s, progress));
 
