@@ -442,7 +442,7 @@ namespace Garlavia.Melmedor.AS950.Communications
 
         /// <summary>
         /// The transfer sequence must succeed with result 1 before any file is read. Start
-        /// parameter 0 is used for DownloadType.All and 1 for every other type. Before each file
+        /// parameter 0 is used for DownloadType.DownloadAll and 1 for every other type. Before each file
         /// the pump token is checked and a status message is reported. OperationCanceledException
         /// from CancelIfRequested reaches the caller's catch (Exception) and is reported as a
         /// general download failure.
@@ -468,9 +468,8 @@ namespace Garlavia.Melmedor.AS950.Communications
                 }
             }
             
-            const ushort deviceAddress = 0;
             ushort programSequenceResultCode;
-            ModbusErrors.ModbusErrorCodes status = modbusMaster.RunProgramSequence(deviceAddress, programSequenceCode, programSequenceStartParameter, programSequenceTimeout, out programSequenceResultCode);
+            ModbusErrors.ModbusErrorCodes status = modbusMaster.RunProgramSequence(DeviceAddress, programSequenceCode, programSequenceStartParameter, programSequenceTimeout, out programSequenceResultCode);
             
             if (status != ModbusErrors.ModbusErrorCodes.NoErr)
             {
@@ -529,19 +528,19 @@ namespace Garlavia.Melmedor.AS950.Communications
 
                 // Each key selects the SiteFile loader used in CreateSiteFileInstance. A key added
                 // twice throws.
-                var dictionary = new Dictionary<DownloadTaskType, Stream>();
-                dictionary.Add(DownloadTaskType.InstrumentDescriptor, instrumentDescriptor);
-                dictionary.Add(DownloadTaskType.ProgramSettings, programSettings);
-                dictionary.Add(DownloadTaskType.GeneralSettings, generalSettings);
-                dictionary.Add(DownloadTaskType.MfgSettings, manufacturerSettings);
-                dictionary.Add(DownloadTaskType.DataLog, dataLog);
-                dictionary.Add(DownloadTaskType.EventLog, eventLog);
-                dictionary.Add(DownloadTaskType.FileLog, fileLog);
-                dictionary.Add(DownloadTaskType.AlarmLog, alarmLog);
-                dictionary.Add(DownloadTaskType.SampleLog, sampleLog);
+                var downloadedStreams = new Dictionary<DownloadTaskType, Stream>();
+                downloadedStreams.Add(DownloadTaskType.InstrumentDescriptor, instrumentDescriptor);
+                downloadedStreams.Add(DownloadTaskType.ProgramSettings, programSettings);
+                downloadedStreams.Add(DownloadTaskType.GeneralSettings, generalSettings);
+                downloadedStreams.Add(DownloadTaskType.MfgSettings, manufacturerSettings);
+                downloadedStreams.Add(DownloadTaskType.DataLog, dataLog);
+                downloadedStreams.Add(DownloadTaskType.EventLog, eventLog);
+                downloadedStreams.Add(DownloadTaskType.FileLog, fileLog);
+                downloadedStreams.Add(DownloadTaskType.AlarmLog, alarmLog);
+                downloadedStreams.Add(DownloadTaskType.SampleLog, sampleLog);
 
                 CancelIfRequested();
-                return CreateSiteFileInstance(dictionary);
+                return CreateSiteFileInstance(downloadedStreams);
             }
             finally
             {
@@ -558,7 +557,7 @@ namespace Garlavia.Melmedor.AS950.Communications
             // ReadFile takes the stream by ref, so the returned stream is whatever ReadFile leaves
             // there. It is not rewound here; callers set Position or Seek before parsing.
             Stream stream = new MemoryStream();
-            ModbusErrors.ModbusErrorCodes status = ModbusSerial.AS950Modbus.ReadFile(0, (ushort)fileType, hashRequired: false, stream: ref stream);
+            ModbusErrors.ModbusErrorCodes status = ModbusSerial.AS950Modbus.ReadFile(DeviceAddress, (ushort)fileType, hashRequired: false, stream: ref stream);
             if (status != ModbusErrors.ModbusErrorCodes.NoErr)
             {
                 throw new AS950Exception(Resources.AS950_Communications_AS950Connection_DownloadData_Error_GeneralDownloadFailure, string.Format("Could not read a file. Modbus error: '{0}'", status));
@@ -673,8 +672,8 @@ namespace Garlavia.Melmedor.AS950.Communications
         {
             Action action = () =>
             {
-                var sw = new CancellationTokenSource();
-                var swReboot = new CancellationTokenSource();
+                var restoreFactoryDefaultsCancellationTokenSource = new CancellationTokenSource();
+                var rebootCancellationTokenSource = new CancellationTokenSource();
                 try
                 {
                     Logger.Log("AS950 restoring factory defaults", Category.Info, Priority.None);
@@ -685,9 +684,9 @@ namespace Garlavia.Melmedor.AS950.Communications
                     }
 
                     // Reports RestoringFactoryDefaults and the elapsed seconds once a second from
-                    // a pool thread. It runs until sw is cancelled, so progressStatus.Report is
-                    // called from a thread other than the pump.
-                    CancellationToken restoreFactoryDefaultsCancellationToken = sw.Token;
+                    // a pool thread. It runs until restoreFactoryDefaultsCancellationTokenSource is
+                    // cancelled, so progressStatus.Report is called from a thread other than the pump.
+                    CancellationToken restoreFactoryDefaultsCancellationToken = restoreFactoryDefaultsCancellationTokenSource.Token;
                     Task.Factory.StartNew(() =>
                                             {
                                                 var start = DateTime.Now;
@@ -712,14 +711,14 @@ namespace Garlavia.Melmedor.AS950.Communications
                     if (programSequenceModbusError != ModbusErrors.ModbusErrorCodes.NoErr)
                     {
                         Logger.Log(string.Format("Program sequence for restoring factory defaults returned modbus error: {0}", programSequenceModbusError), Category.Info, Priority.None);
-                        sw.Cancel();
+                        restoreFactoryDefaultsCancellationTokenSource.Cancel();
                         throw new Exception(string.Format("RunProgramSequence for restoring factory defaults returned modbus error: {0}", programSequenceModbusError));
                     }
 
                     Logger.Log("Program sequence for restoring factory defaults was executed successfully.", Category.Debug, Priority.None);
-                    sw.Cancel();
+                    restoreFactoryDefaultsCancellationTokenSource.Cancel();
 
-                    CancellationToken rebootCancellationToken = swReboot.Token;
+                    CancellationToken rebootCancellationToken = rebootCancellationTokenSource.Token;
                     Task.Factory.StartNew(() =>
                     {
                         var start = DateTime.Now;
@@ -742,7 +741,7 @@ namespace Garlavia.Melmedor.AS950.Communications
                     if (programSequenceModbusError != ModbusErrors.ModbusErrorCodes.NoErr)
                     {
                         Logger.Log(string.Format("Program sequence for restoring factory defaults (reboot) returned modbus error: {0}", programSequenceModbusError), Category.Info, Priority.None);
-                        swReboot.Cancel();
+                        rebootCancellationTokenSource.Cancel();
                         throw new Exception(string.Format("RunProgramSequence for restoring factory defaults (reboot) returned modbus error: {0}", programSequenceModbusError));
                     }
 
@@ -755,7 +754,7 @@ namespace Garlavia.Melmedor.AS950.Communications
                     Logger.Log("Attempting to reconnect after reboot.", Category.Debug, Priority.None);
                     WaitForRebootToComplete(5000);
                     Logger.Log("Reconnect after reboot successful.", Category.Debug, Priority.None);
-                    swReboot.Cancel();
+                    rebootCancellationTokenSource.Cancel();
 
                     var payload = new AS950ConnectionPayloadBase();
                     completionStatus.Report(payload);
@@ -779,8 +778,8 @@ namespace Garlavia.Melmedor.AS950.Communications
                 finally
                 {
                     // Both progress tickers stop however the restore ends.
-                    sw.Cancel();
-                    swReboot.Cancel();
+                    restoreFactoryDefaultsCancellationTokenSource.Cancel();
+                    rebootCancellationTokenSource.Cancel();
                 }
             };
 
@@ -842,7 +841,7 @@ namespace Garlavia.Melmedor.AS950.Communications
                             // Percent of the firmware file written. For example, 512 of 2048 bytes
                             // gives 25.0. A totalBytes of 0 reports 0 instead of dividing by zero.
                             var transferredProgressValue = totalBytes > 0
-                                               ? (float)bytesWritten * 100f / (float)totalBytes
+                                               ? bytesWritten * 100f / totalBytes
                                                : 0f;
                             var embeddedProgress = new UpdateFirmwareProgress { ConnectionTaskType = ConnectionTaskType.WritingFirmwareToLogger, PercentComplete = transferredProgressValue };
                             progressStatus.Report(embeddedProgress);
@@ -997,8 +996,7 @@ namespace Garlavia.Melmedor.AS950.Communications
             {
                 return;
             }
-            var eventArgs = new PropertyChangedEventArgs(propertyName);
-            handler(this, eventArgs);
+            handler(this, new PropertyChangedEventArgs(propertyName));
         }
 
         /// <summary>
@@ -1086,13 +1084,13 @@ namespace Garlavia.Melmedor.AS950.Communications
                 }
 
                 ModbusErrors.ModbusErrorCodes lastResult = ModbusErrors.ModbusErrorCodes.FileXfrTxFail;
-                int timeout = Environment.TickCount;
+                int startTickCount = Environment.TickCount;
 
                 // The loop only keeps going while the instrument reports detection mode.
                 // Environment.TickCount is an int that wraps, and subtracting two ticks still
                 // gives the right elapsed time across the wrap. For example, int.MaxValue - 10 to
                 // int.MinValue + 9 is 20 ms.
-                while(Environment.TickCount - timeout < 120000) // 2 minute timeout
+                while(Environment.TickCount - startTickCount < 120000) // 2 minute timeout
                 {
                     CancelIfRequested();
                     IInstrumentDescriptor instrumentDescriptor;
@@ -1171,7 +1169,7 @@ namespace Garlavia.Melmedor.AS950.Communications
         /// </summary>
         private void InitializeModbusSerial()
         {
-            var modbusSerial = new Modbus.Garlavia.AS950.AS950ModbusSerial
+            ModbusSerial = new Modbus.Garlavia.AS950.AS950ModbusSerial
                                    {
                                        ReadTimeout = 200,
                                        WriteTimeout = 200,
@@ -1184,8 +1182,6 @@ namespace Garlavia.Melmedor.AS950.Communications
                                        NumRetries = 0,
                                        SerialBaudRate = 115200
                                    };
-
-            ModbusSerial = modbusSerial;
             ModbusSerial.AS950Modbus.UseModbusProtocolExtensions = true;
             ModbusSerial.AS950Modbus.AutoResizeBuffer = true;
             ModbusSerial.AS950Modbus.CommandDelay = 0;
@@ -1315,11 +1311,11 @@ namespace Garlavia.Melmedor.AS950.Communications
             // Overwritten by ReadTime on success. MinValue is never returned, because an error
             // throws.
             System.DateTime instrumentTime = System.DateTime.MinValue;
-            ModbusErrors.ModbusErrorCodes fileOperationError = ModbusSerial.AS950Modbus.ReadTime(DeviceAddress, Registers.ControllerTime, false, ref instrumentTime);
+            ModbusErrors.ModbusErrorCodes status = ModbusSerial.AS950Modbus.ReadTime(DeviceAddress, Registers.ControllerTime, false, ref instrumentTime);
             
-            if (fileOperationError != ModbusErrors.ModbusErrorCodes.NoErr)
+            if (status != ModbusErrors.ModbusErrorCodes.NoErr)
             {
-                throw new AS950Exception(Resources.AS950_Communications_AS950Connection_DownloadData_Error_GeneralDownloadFailure, string.Format("Could not read the time. Modbus error: '{0}'", fileOperationError));
+                throw new AS950Exception(Resources.AS950_Communications_AS950Connection_DownloadData_Error_GeneralDownloadFailure, string.Format("Could not read the time. Modbus error: '{0}'", status));
             }
 
             return instrumentTime;
@@ -1329,45 +1325,45 @@ namespace Garlavia.Melmedor.AS950.Communications
         /// Null streams are skipped, and every other stream is rewound before loading. None is
         /// ignored, and a key with no loader throws ArgumentOutOfRangeException.
         /// </summary>
-        private static ISiteFile CreateSiteFileInstance(IEnumerable<KeyValuePair<DownloadTaskType, Stream>> dictionary)
+        private static ISiteFile CreateSiteFileInstance(IEnumerable<KeyValuePair<DownloadTaskType, Stream>> downloadedStreams)
         {
             var siteFile = new SiteFile();
 
             // Load each downloaded data component into the SiteFile object.
-            foreach (var s in dictionary.Where(s => s.Value != null))
+            foreach (var entry in downloadedStreams.Where(e => e.Value != null))
             {
-                s.Value.Seek(0, SeekOrigin.Begin);
+                entry.Value.Seek(0, SeekOrigin.Begin);
 
-                switch (s.Key)
+                switch (entry.Key)
                 {
                     case DownloadTaskType.None:
                         break;
                     case DownloadTaskType.InstrumentDescriptor:
-                        siteFile.LoadInstrumentDescriptor(s.Value);
+                        siteFile.LoadInstrumentDescriptor(entry.Value);
                         break;
                     case DownloadTaskType.ProgramSettings:
-                        siteFile.LoadProgramSettings(s.Value);
+                        siteFile.LoadProgramSettings(entry.Value);
                         break;
                     case DownloadTaskType.GeneralSettings:
-                        siteFile.LoadGeneralSettings(s.Value);
+                        siteFile.LoadGeneralSettings(entry.Value);
                         break;
                     case DownloadTaskType.MfgSettings:
-                        siteFile.LoadMfgSettings(s.Value);
+                        siteFile.LoadMfgSettings(entry.Value);
                         break;
                     case DownloadTaskType.DataLog:
-                        siteFile.LoadDataLog(s.Value);
+                        siteFile.LoadDataLog(entry.Value);
                         break;
                     case DownloadTaskType.EventLog:
-                        siteFile.LoadEventLog(s.Value);
+                        siteFile.LoadEventLog(entry.Value);
                         break;
                     case DownloadTaskType.FileLog:
-                        siteFile.LoadFileLog(s.Value);
+                        siteFile.LoadFileLog(entry.Value);
                         break;
                     case DownloadTaskType.AlarmLog:
-                        siteFile.LoadAlarmLog(s.Value);
+                        siteFile.LoadAlarmLog(entry.Value);
                         break;
                     case DownloadTaskType.SampleLog:
-                        siteFile.LoadSampleLog(s.Value);
+                        siteFile.LoadSampleLog(entry.Value);
                         break;
                     default:
                         throw new ArgumentOutOfRangeException();
@@ -1457,17 +1453,17 @@ namespace Garlavia.Melmedor.AS950.Communications
         /// </summary>
         private void UploadFileBytesToInstrument(FileType fileType, Stream stream, Action<object, FileTransferState, ulong, ulong> progressAction)
         {
-            XferProgressEventHandler workDelegate = null;
+            XferProgressEventHandler progressHandler = null;
             if(progressAction != null)
             {
-                workDelegate = (sender, transferState, bytesRead, totalBytes) => progressAction(sender, transferState, bytesRead, totalBytes);
+                progressHandler = (sender, transferState, bytesWritten, totalBytes) => progressAction(sender, transferState, bytesWritten, totalBytes);
             }
 
             try
             {
-                if (workDelegate != null)
+                if (progressHandler != null)
                 {
-                    ModbusSerial.AS950Modbus.OnXferProgressEvent += workDelegate;
+                    ModbusSerial.AS950Modbus.OnXferProgressEvent += progressHandler;
                 }
                 ModbusErrors.ModbusErrorCodes fileOperationError = ModbusSerial.AS950Modbus.WriteFile(DeviceAddress, (ushort)fileType, hashRequired: false, stream: stream);
 
@@ -1478,9 +1474,9 @@ namespace Garlavia.Melmedor.AS950.Communications
             }
             finally
             {
-                if (workDelegate != null)
+                if (progressHandler != null)
                 {
-                    ModbusSerial.AS950Modbus.OnXferProgressEvent -= workDelegate;
+                    ModbusSerial.AS950Modbus.OnXferProgressEvent -= progressHandler;
                 }
             }
         }
@@ -1490,17 +1486,17 @@ namespace Garlavia.Melmedor.AS950.Communications
         /// </summary>
         private void UploadFileBytesToInstrument(FileType fileType, string filename, Action<object, FileTransferState, ulong, ulong> progressAction)
         {
-            XferProgressEventHandler workDelegate = null;
+            XferProgressEventHandler progressHandler = null;
             if (progressAction != null)
             {
-                workDelegate = (sender, transferState, bytesRead, totalBytes) => progressAction(sender, transferState, bytesRead, totalBytes);
+                progressHandler = (sender, transferState, bytesWritten, totalBytes) => progressAction(sender, transferState, bytesWritten, totalBytes);
             }
 
             try
             {
-                if (workDelegate != null)
+                if (progressHandler != null)
                 {
-                    ModbusSerial.AS950Modbus.OnXferProgressEvent += workDelegate;
+                    ModbusSerial.AS950Modbus.OnXferProgressEvent += progressHandler;
                 }
                 ModbusErrors.ModbusErrorCodes fileOperationError = ModbusSerial.AS950Modbus.WriteFile(DeviceAddress, (ushort)fileType, hashRequired: false, filename: filename);
 
@@ -1511,9 +1507,9 @@ namespace Garlavia.Melmedor.AS950.Communications
             }
             finally
             {
-                if (workDelegate != null)
+                if (progressHandler != null)
                 {
-                    ModbusSerial.AS950Modbus.OnXferProgressEvent -= workDelegate;
+                    ModbusSerial.AS950Modbus.OnXferProgressEvent -= progressHandler;
                 }
             }
         }
@@ -1537,7 +1533,7 @@ namespace Garlavia.Melmedor.AS950.Communications
                 // ConnectState. During the retries the state is held until the finally block
                 // re-evaluates it.
                 IsRebootInProgress = true;
-                int timeout = Environment.TickCount;
+                int startTickCount = Environment.TickCount;
 
                 do
                 {
@@ -1552,7 +1548,7 @@ namespace Garlavia.Melmedor.AS950.Communications
                         DisconnectNow();
                     }
                     Thread.Sleep(1000);
-                } while (Environment.TickCount - timeout < (180 * 1000));
+                } while (Environment.TickCount - startTickCount < (180 * 1000));
                 
                 DisconnectNow();
                 throw new AS950Exception(string.Format(Resources.AS950_Communications_AS950Connection_Exception_ReconnectFailed, portName), string.Format("Could not reconnect to the AS950 on COM{0}.", portName));
@@ -1580,13 +1576,10 @@ namespace Garlavia.Melmedor.AS950.Communications
         /// </summary>
         private ModbusErrors.ModbusErrorCodes RunProgramSequence(ushort programSequenceCode, ushort programSequenceStartParameter, ushort programSequenceRequestStatusParameter, ushort programSequenceInProgressResultCode, bool checkProgramSequenceResult, out ushort programSequenceResultCode)
         {
-            // device address MUST be 0 for these sequences:
-            const ushort deviceAddress = 0;
-
             // A checked sequence gets 5000 ms per call and an unchecked one gets 1000 ms.
             ulong programSequenceTimeout = (ulong)(checkProgramSequenceResult ? 5000 : 1000);
 
-            // Record the current timeout and then temporarily shorten it.
+            // Record the current timeout and then temporarily change it.
             uint initialTimeout = ModbusSerial.ReadTimeout;
             // ReadTimeout is held at 500 ms only for the sequence calls. The finally block
             // restores the previous value even when a call throws.
@@ -1595,7 +1588,7 @@ namespace Garlavia.Melmedor.AS950.Communications
                 ModbusSerial.ReadTimeout = 500;
 
                 // Run the program sequence
-                ModbusErrors.ModbusErrorCodes result = ModbusSerial.AS950Modbus.RunProgramSequence(deviceAddress, programSequenceCode,
+                ModbusErrors.ModbusErrorCodes result = ModbusSerial.AS950Modbus.RunProgramSequence(DeviceAddress, programSequenceCode,
                                                                               programSequenceStartParameter,
                                                                               programSequenceTimeout,
                                                                               out programSequenceResultCode);
@@ -1614,7 +1607,7 @@ namespace Garlavia.Melmedor.AS950.Communications
                     // Wait a second before checking for status completion
                     Thread.Sleep(1000);
 
-                    result = ModbusSerial.AS950Modbus.RunProgramSequence(deviceAddress, programSequenceCode,
+                    result = ModbusSerial.AS950Modbus.RunProgramSequence(DeviceAddress, programSequenceCode,
                                                                                 programSequenceRequestStatusParameter,
                                                                                 programSequenceTimeout,
                                                                                 out programSequenceResultCode);
