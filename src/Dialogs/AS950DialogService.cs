@@ -24,7 +24,7 @@ namespace Garlavia.Melmedor.AS950.Dialogs
 
         #region Constructors
 
-        /// <summary>Constructs the service with the composition container.</summary>
+        /// <summary>Constructs the service with the logger.</summary>
         /// <param name="logger">The logger to use for logging.</param>
         [ImportingConstructor]
         public AS950DialogService(ILoggerFacade logger)
@@ -50,7 +50,7 @@ namespace Garlavia.Melmedor.AS950.Dialogs
 
 
             // Register for the event that tells the view when to close the window.
-            dlgViewModel.CloseWindowEvent += (EventHandler<EventArgs<bool>>)((sender, eventArgs) =>
+            dlgViewModel.CloseWindowEvent += (sender, eventArgs) =>
                                                                                  {
                                                                                      // The close event may be raised off the UI thread.
                                                                                      // Close must run on the dialog's dispatcher, so the
@@ -59,8 +59,8 @@ namespace Garlavia.Melmedor.AS950.Dialogs
                                                                                      if (dlgView.Dispatcher.CheckAccess())
                                                                                          dlgView.Close();
                                                                                      else
-                                                                                         dlgView.Dispatcher.Invoke((Action)(() => dlgView.Close()));
-                                                                                 });
+                                                                                         dlgView.Dispatcher.Invoke(() => dlgView.Close());
+                                                                                 };
 
             // The owner is optional. Anything that is not a Window, including null, leaves the
             // dialog unowned instead of throwing.
@@ -93,15 +93,15 @@ namespace Garlavia.Melmedor.AS950.Dialogs
             dlgView.DataContext = dlgViewModel;
 
             // Register for the event that tells the view when to close the window.
-            dlgViewModel.CloseWindowEvent += (EventHandler<EventArgs<bool>>)((sender, eventArgs) =>
+            dlgViewModel.CloseWindowEvent += (sender, eventArgs) =>
                 {
                     // This follows the same dispatcher rule as the clear data dialog: the close
                     // may be requested from any thread.
                     if (dlgView.Dispatcher.CheckAccess())
                         dlgView.Close();
                     else
-                        dlgView.Dispatcher.Invoke((Action)(() => dlgView.Close()));
-                });
+                        dlgView.Dispatcher.Invoke(() => dlgView.Close());
+                };
 
             Window ownerWindow = owner as Window;
             if (ownerWindow != null)
@@ -125,15 +125,15 @@ namespace Garlavia.Melmedor.AS950.Dialogs
             dlgView.DataContext = dlgViewModel;
 
             // Register for the event that tells the view when to close the window.
-            dlgViewModel.CloseWindowEvent += (EventHandler<EventArgs<bool>>)((sender, eventArgs) =>
+            dlgViewModel.CloseWindowEvent += (sender, eventArgs) =>
             {
                 // Close is marshalled to the dialog's own dispatcher when the event arrives on
                 // another thread.
                 if (dlgView.Dispatcher.CheckAccess())
                     dlgView.Close();
                 else
-                    dlgView.Dispatcher.Invoke((Action)(() => dlgView.Close()));
-            });
+                    dlgView.Dispatcher.Invoke(() => dlgView.Close());
+            };
 
             Window ownerWindow = owner as Window;
             if (ownerWindow != null)
@@ -163,15 +163,15 @@ namespace Garlavia.Melmedor.AS950.Dialogs
             dlgView.DataContext = dlgViewModel;
 
             // Register for the event that tells the view when to close the window.
-            dlgViewModel.CloseWindowEvent += (EventHandler<EventArgs<bool>>)((sender, eventArgs) =>
+            dlgViewModel.CloseWindowEvent += (sender, eventArgs) =>
                 {
                     // Completion and disconnect callbacks may arrive off the UI thread, so closing
                     // goes through the dialog's dispatcher.
                     if (dlgView.Dispatcher.CheckAccess())
                         dlgView.Close();
                     else
-                        dlgView.Dispatcher.Invoke((Action)(() => dlgView.Close()));
-                });
+                        dlgView.Dispatcher.Invoke(() => dlgView.Close());
+                };
 
             Window ownerWindow = owner as Window;
             if (ownerWindow != null)

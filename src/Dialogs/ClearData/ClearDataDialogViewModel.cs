@@ -215,12 +215,12 @@ namespace Garlavia.Melmedor.AS950.Dialogs.ClearData
 		}
 
 		/// <summary>
-		/// Gets the Dispatcher Timer to use to change the Screen Save Status Timer.
+		/// Gets the Dispatcher Timer to use to change the Status Timer.
 		/// </summary>
 		private DispatcherTimer Timer { get; set; }
 
 		/// <summary>
-		/// Gets or sets the value for the Screen Save Status Timer.
+		/// Gets or sets the value for the Status Timer.
 		/// </summary>
 		public int? StatusTimerValue 
 		{
@@ -248,7 +248,7 @@ namespace Garlavia.Melmedor.AS950.Dialogs.ClearData
 		}
 
 		/// <summary>
-		/// Gets or sets a value indicating whether the Screen Save Status Timer is enabled.
+		/// Gets or sets a value indicating whether the Status Timer is enabled.
 		/// </summary>
 		protected bool StatusTimerIsEnabled
 		{
@@ -275,7 +275,7 @@ namespace Garlavia.Melmedor.AS950.Dialogs.ClearData
 		}
 
 		/// <summary>
-		/// The timer tick operation to update the Screen Saver Status Timer.
+		/// The timer tick operation to update the Status Timer.
 		/// </summary>
 		/// <param name="sender">Who send the event.</param>
 		/// <param name="e">The argument for the event.</param>
@@ -679,7 +679,7 @@ namespace Garlavia.Melmedor.AS950.Dialogs.ClearData
 
 
 		/// <summary>
-		/// In internal storage location for Screen Save StatusTimerValue.
+		/// In internal storage location for StatusTimerValue.
 		/// </summary>
 		private int _statusTimerValue;
 

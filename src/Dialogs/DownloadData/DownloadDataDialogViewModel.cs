@@ -375,7 +375,7 @@ namespace Garlavia.Melmedor.AS950.Dialogs.DownloadData
                 // The name uses the instrument's clock, not the PC's. For example, 14:05:09 gives
                 // the suffix _140509. The export reuses this base name, so both files pair up.
                 baseFileName = string.Format("AS950_{0}_{1:yyyyMMdd_HHmmss}", siteName, instrumentTime);
-                var theFileExtension = string.Format(".{0}", "as9");
+                var theFileExtension = string.Format(".{0}", DataFiles.DataFileType.FileExtensionAS9);
                 var fileName = Path.Combine(DataFolder, baseFileName + theFileExtension);
 
                 siteFile.SaveFile(fileName);

@@ -164,12 +164,12 @@ namespace Garlavia.Melmedor.AS950.Dialogs.FirmwareUpdate
                             ConnectState.Disconnected
                             && IsInProgress == false)
                         {
-                            // Every other change is still consumed as handled, even though it
-                            // triggers no action.
                             DoCloseWindow();
                         }
                         break;
                 }
+                // Every other change is still consumed as handled, even though it triggers no
+                // action.
                 return true;
             }
 

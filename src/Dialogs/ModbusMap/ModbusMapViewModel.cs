@@ -112,8 +112,8 @@ namespace Garlavia.Melmedor.AS950.Dialogs.ModbusMap
 				string readWriteStr = Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_ReadWriteType_Read;
 				// A source value of 255 marks an unused channel. In that case the sensor and
 				// parameter are not looked up, and both columns show the not-used text.
-				string sourceStr = ((int)logChannel.LogChannelSource == 255 ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Source_NotUsed : logChannel.LogChannelSensor.GetName());
-				string nameStr = (int)logChannel.LogChannelSource == 255 ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Source_NotUsed : ExtensionMethods.DataChannelType.DataChannelTypesByChannelType[logChannel.LogChannelParameter].Abbreviation;
+				string sourceStr = (logChannel.LogChannelSource == Modbus.Garlavia.AS950.Enumerations.ChannelSourceType.NotUsed ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Source_NotUsed : logChannel.LogChannelSensor.GetName());
+				string nameStr = logChannel.LogChannelSource == Modbus.Garlavia.AS950.Enumerations.ChannelSourceType.NotUsed ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Source_NotUsed : ExtensionMethods.DataChannelType.DataChannelTypesByChannelType[logChannel.LogChannelParameter].Abbreviation;
 
 				switch(logChannel.LogChannelSource)
 				{
@@ -127,17 +127,17 @@ namespace Garlavia.Melmedor.AS950.Dialogs.ModbusMap
 								// unit.
 								nameStr = ExtensionMethods.DataChannelType.DataChannelTypesByChannelType[programmingData.AnalogInputSettings[0].ParameterType].Abbreviation + " " + nameStr;
 
-								string tempStr = MeasurementUnitConverter.GetUnitType(programmingData.AnalogInputSettings[0].ParameterType.GetBaseUnit()).GetShortName();
+								string unitShortName = MeasurementUnitConverter.GetUnitType(programmingData.AnalogInputSettings[0].ParameterType.GetBaseUnit()).GetShortName();
 								// An empty short name means the quantity has no unit, so the
 								// not-applicable text is shown.
-								unit = (tempStr == string.Empty ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Unit_NotApplicable : tempStr);
+								unit = (unitShortName == string.Empty ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Unit_NotApplicable : unitShortName);
 							}
 							else if(logChannel.LogChannelParameter == Modbus.Garlavia.AS950.Enumerations.ChannelType.AnalogInput2)
 							{
 								nameStr = ExtensionMethods.DataChannelType.DataChannelTypesByChannelType[programmingData.AnalogInputSettings[1].ParameterType].Abbreviation + " " + nameStr;
 
-								string tempStr = MeasurementUnitConverter.GetUnitType(programmingData.AnalogInputSettings[1].ParameterType.GetBaseUnit()).GetShortName();
-								unit = (tempStr == string.Empty ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Unit_NotApplicable : tempStr);
+								string unitShortName = MeasurementUnitConverter.GetUnitType(programmingData.AnalogInputSettings[1].ParameterType.GetBaseUnit()).GetShortName();
+								unit = (unitShortName == string.Empty ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Unit_NotApplicable : unitShortName);
 							}
 						}
 						break;
@@ -146,8 +146,8 @@ namespace Garlavia.Melmedor.AS950.Dialogs.ModbusMap
 						nameStr = nameStr + " 2";
 
 						{
-							string tempStr = MeasurementUnitConverter.GetUnitType(logChannel.LogChannelParameter.GetBaseUnit()).GetShortName();
-							unit = (tempStr == string.Empty ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Unit_NotApplicable : tempStr);
+							string unitShortName = MeasurementUnitConverter.GetUnitType(logChannel.LogChannelParameter.GetBaseUnit()).GetShortName();
+							unit = (unitShortName == string.Empty ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Unit_NotApplicable : unitShortName);
 						}
 						break;
 
@@ -156,8 +156,8 @@ namespace Garlavia.Melmedor.AS950.Dialogs.ModbusMap
 							unit = Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Unit_NotUsed;
 						else
 						{
-							string tempStr = MeasurementUnitConverter.GetUnitType(logChannel.LogChannelParameter.GetBaseUnit()).GetShortName();
-							unit = (tempStr == string.Empty ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Unit_NotApplicable : tempStr);
+							string unitShortName = MeasurementUnitConverter.GetUnitType(logChannel.LogChannelParameter.GetBaseUnit()).GetShortName();
+							unit = (unitShortName == string.Empty ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Unit_NotApplicable : unitShortName);
 						}
 						break;
 				}
@@ -172,12 +172,11 @@ namespace Garlavia.Melmedor.AS950.Dialogs.ModbusMap
 				ISystemAlarm systemAlarm = programmingData.SystemAlarms[index];
 
 				string unit = Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Unit_NotApplicable;
-				int index2 = index;
-				string registerStr = string.Format("{0}", 40208 + index2);
+				string registerStr = string.Format("{0}", 40208 + index);
 				string dataTypeStr = Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_DataType_UInt2Byte;
 				string readWriteStr = Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_ReadWriteType_Read;
-				string sourceStr = ((int)systemAlarm.AlarmSource == 255 ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Source_NotUsed : Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Source_SystemAlarm);
-				string nameStr = ((int)systemAlarm.AlarmSource == 255 ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Source_NotUsed : systemAlarm.AlarmSource.GetName());
+				string sourceStr = (systemAlarm.AlarmSource == Modbus.Garlavia.AS950.Enumerations.SystemAlarmSourceType.NotAssigned ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Source_NotUsed : Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Source_SystemAlarm);
+				string nameStr = (systemAlarm.AlarmSource == Modbus.Garlavia.AS950.Enumerations.SystemAlarmSourceType.NotAssigned ? Properties.Resources.AS950_Dialogs_ModbusMap_ModbusMapViewModel_Source_NotUsed : systemAlarm.AlarmSource.GetName());
 
 				BuildReportData(index, registerStr, dataTypeStr, readWriteStr, sourceStr, nameStr, unit);
 			}
