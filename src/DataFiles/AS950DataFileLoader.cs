@@ -640,11 +640,9 @@ namespace Garlavia.Melmedor.AS950.DataFiles
         {
             // Each CR and each LF becomes its own space, so "A\r\nB" turns into "A  B" with two
             // spaces. The length never changes.
-            var normalized = source
+            return source
                 .Replace( '\r', ' ' )
                 .Replace( '\n', ' ' );
-
-            return normalized;
         }
         #endregion
 

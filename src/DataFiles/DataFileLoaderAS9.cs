@@ -7,7 +7,7 @@ namespace Garlavia.Melmedor.AS950.DataFiles
     /// If loading AS950 files you will need to create a new instance of this 
     /// object. 
     /// </summary>
-    [Export("as9", typeof(Infrastructure.Services.IDataFileLoader))]
+    [Export(DataFileType.FileExtensionAS9, typeof(Infrastructure.Services.IDataFileLoader))]
     [PartCreationPolicy(CreationPolicy.Shared)]
     internal class DataFileLoaderAS9 : AS950DataFileLoader
     {

@@ -28,7 +28,7 @@ namespace Garlavia.Melmedor.AS950.SensorDiagnostics
             {
                 if (SelectedDiagnosticRecord == null) return null;
                 // Must match the export name of AS950SensorDiagnosticsView.
-                if (SelectedDiagnosticRecord.InstrumentId != 133) return null;
+                if (SelectedDiagnosticRecord.InstrumentId != (short)InstrumentType.AS950) return null;
                 UserControl currentUserControl = null;
                 // Sensor is an int, so each case casts the common SensorType to compare.
                 switch (SelectedDiagnosticRecord.Sensor)
@@ -57,7 +57,7 @@ namespace Garlavia.Melmedor.AS950.SensorDiagnostics
                 // Side effect of the getter: every read pushes the current record into the panel.
                 sensorDiagView.SelectedDiagnosticRecord = SelectedDiagnosticRecord;
 
-                return sensorDiagView as UserControl;
+                return currentUserControl;
             }
         }
 

@@ -315,8 +315,8 @@ namespace Garlavia.Melmedor.AS950.SensorDiagnostics
                 bool isAv9000 = false;
                 if (SelectedDiagnosticRecord != null)
                 {
-                    // Sensor type 6 is the only value treated as this sensor here.
-                    isAv9000 = (SelectedDiagnosticRecord.Sensor == 6);
+                    // AV9000Sensor is the only value treated as this sensor here.
+                    isAv9000 = (SelectedDiagnosticRecord.Sensor == (int)SensorType.AV9000Sensor);
                 }
 
                 if (isAv9000 == false)
@@ -351,13 +351,12 @@ namespace Garlavia.Melmedor.AS950.SensorDiagnostics
                     }
                 }
 
-                // create a list per channel 
+                // create one row per data index
                 for (int i = 0; i < maxDataCount; i++)
                 {
                     // Each row is an ExpandoObject so columns can be added by label at run time
                     // for a dynamically generated grid.
                     dynamic subMeasEntry = new ExpandoObject();
-                    // create columns based on the label field
                     subMeasEntry.Line = (i + 1).ToString("0", CultureManager.UICulture);
                     subMeasList.Add(subMeasEntry);
                 }
@@ -393,6 +392,7 @@ namespace Garlavia.Melmedor.AS950.SensorDiagnostics
                                 throw new ArgumentOutOfRangeException();
                         }
 
+                        // create columns based on the label field
                         ((IDictionary<String, Object>)subMeasList[j]).Add(measRecord.Label.Trim(), currentDisplayItem);
                     }
                 }

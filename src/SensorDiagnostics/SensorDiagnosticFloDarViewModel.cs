@@ -226,15 +226,15 @@ public class SensorDiagnosticFloDarViewModel : SensorDiagnosticViewModelBase
       this.GraphMinVelocitySelection = FFTIndexToVelocityFps(this.SensorDiagnosticData.FFTLowIndex);
       this.GraphMaxVelocitySelection = FFTIndexToVelocityFps(this.SensorDiagnosticData.FFTHighIndex);
 
-      var domainScalarIndex = 0;
+      var fftIndex = 0;
       foreach (var dataPoint in this.SensorDiagnosticData.FftData)
         {
         // The x value is the position in FftData, so the first point sits at 0 and each next point
         // is 0.03 FPS higher.
-        var point = FFTIndexToVelocityFps(domainScalarIndex++);
+        var velocityFps = FFTIndexToVelocityFps(fftIndex++);
         // Each point stores the current velocity unit, so the points must be rebuilt whenever that
         // unit changes.
-        this._graphData.Add(new FFTDataRecord(dataPoint, point, this.VelocityUserUnit));
+        this._graphData.Add(new FFTDataRecord(dataPoint, velocityFps, this.VelocityUserUnit));
         }
         }
     catch

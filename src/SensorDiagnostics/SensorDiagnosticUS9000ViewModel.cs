@@ -201,7 +201,7 @@ namespace Garlavia.Melmedor.AS950.SensorDiagnostics
                 float min = GraphData.Min(x => x.DistanceInches);
                 // Pads the low edge by 5 and clamps at 0, then rounds to a whole number: min 12.7
                 // gives 7.7, shown as 8; min 3 gives 0.
-                min = (min - 5 < 0) ? min = 0 : min - 5;
+                min = (min - 5 < 0) ? 0 : min - 5;
                 return Convert.ToInt32(min);
             }
         }
