@@ -132,7 +132,7 @@ namespace Garlavia.Melmedor.AS950.USBImport
             }
             catch (Exception e)
             {
-                throw new InvalidOperationException(string.Format("Could not read the INF File version."), e);
+                throw new InvalidOperationException("Could not read the INF File version.", e);
             }
 
             // Check the version and delegate output.

@@ -203,25 +203,25 @@ namespace Garlavia.Melmedor.AS950.ViewModels
 
                     // Pass 0 scans AS950 itself and pass 1 scans AS950\Data, so downloads are
                     // found under either AS950\<x>\<y> or AS950\Data\<x>\<y>.
-                    for (var foldersInaS950 = 0; foldersInaS950 < 2; foldersInaS950++)
+                    for (var pass = 0; pass < 2; pass++)
                     {
-                        var indirectory = foldersInaS950 == 0 ? di.FullName : Path.Combine(di.FullName, "Data");
-                        if (!Directory.Exists(indirectory))
+                        var searchPath = pass == 0 ? di.FullName : Path.Combine(di.FullName, "Data");
+                        if (!Directory.Exists(searchPath))
                         {
                             continue;
                         }
-                        var droot = new DirectoryInfo(indirectory);
+                        var searchRoot = new DirectoryInfo(searchPath);
                         // Each folder at this level holds download folders. Its name is kept below
                         // as the instrument serial number.
-                        foreach (var dRoDi in droot.GetDirectories())
+                        foreach (var serialFolder in searchRoot.GetDirectories())
                         {
-                            if (dRoDi.Parent == null)
+                            if (serialFolder.Parent == null)
                             {
                                 break;
                             }
-                            foreach (var dRiDi in dRoDi.GetDirectories())
+                            foreach (var downloadFolder in serialFolder.GetDirectories())
                             {
-                                if (dRiDi.Parent == null)
+                                if (downloadFolder.Parent == null)
                                 {
                                     break;
                                 }
@@ -231,7 +231,7 @@ namespace Garlavia.Melmedor.AS950.ViewModels
                                     // A download folder name must parse as an unsigned count of
                                     // seconds. That count becomes the download time shown and used
                                     // in the output file name.
-                                    dt = Y2KTime.TimeFromSeconds(Convert.ToUInt32(dRiDi.Name));
+                                    dt = Y2KTime.TimeFromSeconds(Convert.ToUInt32(downloadFolder.Name));
                                 }
                                 catch
                                 {
@@ -241,12 +241,12 @@ namespace Garlavia.Melmedor.AS950.ViewModels
                                 }
                                 // Only the info file is required to list a folder. The other
                                 // section files are checked later in CheckAllInputFilesExist,
-                                // where a gap produces a per-folder "missing file" status.
-                                if (!File.Exists(Path.Combine(dRiDi.FullName, "AS950INF.bin")))
+                                // where a missing file produces a per-folder "missing file" status.
+                                if (!File.Exists(Path.Combine(downloadFolder.FullName, "AS950INF.bin")))
                                 {
                                     continue;
                                 }
-                                var sf = new SelectedFolders(dRiDi.Parent.Name, dRiDi.Name, dRiDi.FullName, dt);
+                                var sf = new SelectedFolders(downloadFolder.Parent.Name, downloadFolder.Name, downloadFolder.FullName, dt);
                                 _selectedFolderInformation.Add(sf);
                             }
                         }
@@ -413,12 +413,12 @@ namespace Garlavia.Melmedor.AS950.ViewModels
                     IsEnableControls = false;
                     CurrentProgress = 0;
                     ProgressbarVisibility = false;
-                    var arrayPath = string.Empty;
+                    var folderName = string.Empty;
                     // Cancelling the dialog returns early. The finally block below still restores
                     // the cursor and re-enables the controls.
-                    if (_commonDialog.ShowBrowseForFolderDialog(ref arrayPath, Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_Browse) == false)
+                    if (_commonDialog.ShowBrowseForFolderDialog(ref folderName, Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_Browse) == false)
                         return;
-                    DestinationFolder = arrayPath;
+                    DestinationFolder = folderName;
                     // The choice is persisted at once so ValidateApplicationSettings restores it
                     // on the next start.
                     _applicationSettings["AS950USBImportDestinationFileFolder"] = DestinationFolder;
@@ -495,9 +495,9 @@ namespace Garlavia.Melmedor.AS950.ViewModels
                             // The loop walks backwards so that RemoveAt does not shift indices not
                             // yet visited. For example, removing index 3 of 5 leaves indices 0 to
                             // 2 unchanged.
-                            for (var count = _selectedFolderInformation.Count - 1; count >= 0; count--)
+                            for (var index = _selectedFolderInformation.Count - 1; index >= 0; index--)
                             {
-                                var item = _selectedFolderInformation[count];
+                                var item = _selectedFolderInformation[index];
                                 if (!item.IsSelected)
                                 {
                                     continue;
@@ -508,7 +508,7 @@ namespace Garlavia.Melmedor.AS950.ViewModels
                                 dir.Delete(true);
                                 // The entry leaves the list only after its folder was deleted. If
                                 // Delete throws, that row and any not yet visited stay listed.
-                                _selectedFolderInformation.RemoveAt(count);
+                                _selectedFolderInformation.RemoveAt(index);
                             }
                         }
                     }
@@ -543,7 +543,7 @@ namespace Garlavia.Melmedor.AS950.ViewModels
 
         #endregion
 
-        #region ProcessToFile Command
+        #region ProcessFolder Command
 
         private ICommand _processFolderCommand;
         public ICommand ProcessFolderCommand
@@ -661,21 +661,21 @@ namespace Garlavia.Melmedor.AS950.ViewModels
             // treats reaching that value as done.
             var progress = Math.Max(1, 90 / totalFolders);
             ProgressBarValue = (10 + progress * totalFolders);
-            foreach (var fs in SelectedFolderInformation)
+            foreach (var folder in SelectedFolderInformation)
             {
                 // The error flag is reset on every row, selected or not, so results from an
                 // earlier run do not linger.
-                fs.IsErrorStatus = false;
-                if (fs.IsSelected)
+                folder.IsErrorStatus = false;
+                if (folder.IsSelected)
                 {
                     try
                     {
                         // This check returns false rather than throwing, so a missing file is
                         // reported with its own status instead of "corrupt source".
-                        if (!CheckAllInputFilesExist(fs.FolderPath))
+                        if (!CheckAllInputFilesExist(folder.FolderPath))
                         {
-                            fs.FolderStatus = Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_StatusMissingFile;
-                            fs.IsErrorStatus = true;
+                            folder.FolderStatus = Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_StatusMissingFile;
+                            folder.IsErrorStatus = true;
                             // The continue still runs the finally block, so every selected folder
                             // reports its share exactly once, whatever the outcome.
                             continue;
@@ -683,40 +683,40 @@ namespace Garlavia.Melmedor.AS950.ViewModels
                         var siteFile = new SiteFile();
                         try
                         {
-                            ProcessSourceFiles(siteFile, fs.FolderPath);
+                            ProcessSourceFiles(siteFile, folder.FolderPath);
 
-                            var outputFile = GenerateOutputFileName(DestinationFolder, siteFile.InstrumentDescriptor.SiteId, fs.DownloadTime);
+                            var outputFile = GenerateOutputFileName(DestinationFolder, siteFile.InstrumentDescriptor.SiteId, folder.DownloadTime);
                             // An existing site file is never overwritten. The row is marked as
                             // already existing and is not flagged as an error.
                             if (File.Exists(outputFile))
                             {
-                                fs.FolderStatus = Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_StatusAlreadyExists;
+                                folder.FolderStatus = Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_StatusAlreadyExists;
                                 continue;
                             }
                             siteFile.SaveFile(outputFile);
-                            fs.FolderStatus = Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_StatusComplete;
+                            folder.FolderStatus = Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_StatusComplete;
                         }
                         catch (Exception exp)
                         {
                             _logger.Log(exp.ToString(), Category.Exception, Priority.High);
-                            fs.IsErrorStatus = true;
+                            folder.IsErrorStatus = true;
                             // The exception type picks the status text. A checksum mismatch from
                             // ProcessSourceFiles arrives as FileFormatException.
                             if (exp is FileFormatException)
                             {
-                                fs.FolderStatus = Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_StatusCorruptSource;
+                                folder.FolderStatus = Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_StatusCorruptSource;
                             }
                             else if (exp is UnauthorizedAccessException)
                             {
-                                fs.FolderStatus = Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_StatusPermissions;
+                                folder.FolderStatus = Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_StatusPermissions;
                             }
                             else if (exp is DirectoryNotFoundException)
                             {
-                                fs.FolderStatus = Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_StatusDirNotFound;
+                                folder.FolderStatus = Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_StatusDirNotFound;
                             }
                             else
                             {
-                                fs.FolderStatus = Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_StatusFailed;
+                                folder.FolderStatus = Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_StatusFailed;
                             }
                         }
                     }
@@ -724,15 +724,14 @@ namespace Garlavia.Melmedor.AS950.ViewModels
                     {
                         // The outer handler catches anything the inner block does not. It sets the
                         // text for a corrupt source but leaves the error flag unchanged.
-                        fs.FolderStatus = Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_StatusCorruptSource;
+                        folder.FolderStatus = Resources.AS950_ViewModels_AS950ImportFromUsbViewModel_StatusCorruptSource;
                         _logger.Log(ex.ToString(), Category.Exception, Priority.High);
                     }
                     finally
                     {
-                        var worker1 = sender as BackgroundWorker;
-                        if (worker1 != null)
+                        if (worker != null)
                         {
-                            worker1.ReportProgress(progress);
+                            worker.ReportProgress(progress);
                         }
                         // The pause gives the UI thread time to render each step before the next
                         // folder starts.
@@ -978,9 +977,8 @@ namespace Garlavia.Melmedor.AS950.ViewModels
             // The name has the form AS950_<site>_yyyyMMdd_HHmmss.as9, built from the download
             // time. Two downloads of one site in the same second map to the same file, and the
             // second one is reported as already existing.
-            var outputFileName = string.Format("AS950_{0}_{1:yyyyMMdd_HHmmss}.{2}", sn, time, "as9");
-            var outputFile = Path.Combine(outputDir, outputFileName);
-            return outputFile;
+            var outputFileName = string.Format("AS950_{0}_{1:yyyyMMdd_HHmmss}.{2}", sn, time, DataFiles.DataFileType.FileExtensionAS9);
+            return Path.Combine(outputDir, outputFileName);
         }
 
         #endregion
@@ -1079,13 +1077,12 @@ namespace Garlavia.Melmedor.AS950.ViewModels
             {
                 // The handler is copied first, so a subscriber removed on another thread between
                 // the check and the call does not cause a null call.
-                var eh = PropertyChanged;
-                if (eh == null)
+                var handler = PropertyChanged;
+                if (handler == null)
                 {
                     return;
                 }
-                var args = new PropertyChangedEventArgs(propertyName);
-                eh(this, args);
+                handler(this, new PropertyChangedEventArgs(propertyName));
             }
 
             #endregion

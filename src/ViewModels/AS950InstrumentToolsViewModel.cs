@@ -69,14 +69,14 @@ namespace Garlavia.Melmedor.AS950.ViewModels
             // The current instrument must implement IAS950Connection; otherwise this cast throws
             // InvalidCastException.
             _as950Connection = (IAS950Connection)InstrumentConnectionManager.Instrument;
-            var readProgramSettingsComplete = new CompletionStatus<ReadProgramTemplatePayload>(OnReadProgramSettingsComplete);
-            _as950Connection.ReadProgramTemplate(readProgramSettingsComplete);
+            var readProgramTemplateComplete = new CompletionStatus<ReadProgramTemplatePayload>(OnReadProgramTemplateComplete);
+            _as950Connection.ReadProgramTemplate(readProgramTemplateComplete);
         }
         /// <summary>
         /// AppLogger was assigned before the read started, so it is set by the time this callback
         /// runs.
         /// </summary>
-        private void OnReadProgramSettingsComplete(ReadProgramTemplatePayload payload)
+        private void OnReadProgramTemplateComplete(ReadProgramTemplatePayload payload)
         {
             AppLogger.Log("OnReadProgramTemplateComplete", Category.Info, Priority.None);
             if (payload.Exception != null)
@@ -91,12 +91,12 @@ namespace Garlavia.Melmedor.AS950.ViewModels
                 // Kept in a field so the descriptor callback can pass both results to the viewer
                 // together.
                 _instrumentProgramSettings = payload.InstProgramSettings;
-                var readInstDescriptorComplete = new CompletionStatus<ReadInstrumentDescriptorPayload>(OnReadInstDescriptorComplete);
+                var readInstDescriptorComplete = new CompletionStatus<ReadInstrumentDescriptorPayload>(OnReadInstrumentDescriptorComplete);
                 _as950Connection.ReadInstrumentDescriptor(readInstDescriptorComplete);
             }            
         }
 
-        private void OnReadInstDescriptorComplete(ReadInstrumentDescriptorPayload payload)
+        private void OnReadInstrumentDescriptorComplete(ReadInstrumentDescriptorPayload payload)
         {
             AppLogger.Log("OnReadInstrumentDescriptorComplete", Category.Info, Priority.None);
             if (payload.Exception != null)
