@@ -66,7 +66,7 @@ namespace Garlavia.Melmedor.AS950.Tests
     }
 
     [Collection("Instrument")]
-    public class ConnectionJobTests
+    public class ConnectionOperationTests
     {
         [Fact]
         public void DownloadReturnsWhatTheInstrumentHeldAndReportsProgress()
