@@ -103,8 +103,7 @@ namespace Garlavia.Melmedor.AS950.Dialogs.ConnectDialog
             {
                 return;
             }
-            var args = new System.ComponentModel.PropertyChangedEventArgs(propertyName);
-            handler(this, args);
+            handler(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }
 
         #endregion
